@@ -1,0 +1,47 @@
+using System;
+using System.Windows;
+
+
+namespace ZensaVel
+{
+    /// <summary>
+    /// Kinds of link target a page can hold. NONE means no link and BROKEN_LINK means a link that
+    /// cannot be followed.
+    /// </summary>
+    public enum LinkTypes { NONE, SURA_IYA, AUDIO_FILE, PAGENO_YPOS, PAGENO, SORANO_FROMAYA_TOAYA, MOVIE, STARTID_ENDID, EXPEREMENT, PICTURE, DICTIONARY, FILE, INTERNET, FLASH, DOCUMENT, BROKEN_LINK };
+
+    public interface IPageViewer : IDisposable
+    {
+        /// <summary>
+        /// B1 marks a 1-based page number, so the first page is 1.
+        /// </summary>
+        int CurrentPageB1 { get;}
+
+
+        double WidthInNativeUnits { get; set; }
+        double HeightInNativeUnits { get; set; }
+        int WidthInPix { get; set; }
+        int HeightInPix { get; set; }
+
+        double WidthToHeightRatio { get; set; }
+
+        // view manipulation methods
+        int docScaleToScrn(double docV);
+
+        int docPosXToScrn(double docV);
+
+        int docPosYToScrn(double docV);
+
+        double scrnScaleToDoc(double scrnV);
+
+        double scrnPosXToDoc(double scrnV);
+
+        double scrnPosYToDoc(double scrnV);
+
+        /// <summary>
+        /// When addToNavHistory is false, the jump is not recorded in the back history.
+        /// </summary>
+        void gotoPageNumber(int value, bool addToNavHistory);
+      
+    }
+}
