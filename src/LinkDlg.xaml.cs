@@ -7,7 +7,6 @@ namespace ZensaVel
     using System.Windows.Media.Animation;
     using Microsoft.Win32;
     using ZensaVel.Sources.Dialogs;
-    using PDFNetWrap;
 
     /// <summary>
     /// Interaction logic for LinkDlg.xaml
@@ -90,7 +89,7 @@ namespace ZensaVel
             // number returns earlier and leaves the link as it was.
             highlight.Link = linkStr; 
             // LinkType is read after Link is set, so it reflects the new text.
-            if (highlight.LinkType != HighlightLinkType.None)
+            if (highlight.LinkType != LinkTypes.NONE)
             {
                 wpfRect.Cursor = Cursors.Hand;
                 wpfRect.setLinkImage();

@@ -4,9 +4,6 @@ namespace ZensaVel
     using System.IO;
     using System.Linq;
     using System.Windows.Controls;
-    using ZensaVel.Commands;
-    using ZensaVel.Sources.Jobs;
-    using PDFNetWrap;
 
     /// <summary>
     /// A text note annotation on a page.  The note can be shown maximized or minimized

@@ -7,7 +7,6 @@ namespace ZensaVel
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
-    using ZensaVel.Commands;
 
     /// <summary>
     /// Interaction logic for NoteControl.xaml

@@ -417,7 +417,7 @@ namespace ZensaVel {
       HighlightControl rectNewRectangle = RectangleFactory(HighlighterToolInfo.getFreezedBrushFromColor(theHL.BgColor), bAddMarkedRect);
       rectNewRectangle.Name = theHL.AnnotID;
       rectNewRectangle.highlight = theHL;
-      if(theHL.LinkType!=LinkTypes.None) {
+      if(theHL.LinkType!=LinkTypes.NONE) {
         rectNewRectangle.Cursor = System.Windows.Input.Cursors.Hand;
         rectNewRectangle.setLinkImage();
       }

@@ -135,10 +135,10 @@ namespace ZensaVel
 
                                 lock (book.lockSynchObject)
                                 {
-                                    // Only books still in the EMPTY state are converted. A book
+                                    // Only books still in the TO_BE_LOADED state (new books start so) are converted. A book
                                     // whose status was changed elsewhere is skipped, and its lock
                                     // is released when the loop continues.
-                                    if (book.BookStatus != LoadingStates.EMPTY)
+                                    if (book.BookStatus != LoadingStates.TO_BE_LOADED)
                                         continue;
                                     else
                                         book.BookStatus = LoadingStates.LOADING;

@@ -22,7 +22,7 @@ namespace ZensaVel
         { 
             get 
             {
-                    if (direction == ZenrinixDoc.ReadingOrder.LeftRight)
+                    if (direction == ZenrinixDoc.ReadingOrder.LTR)
                     {
                         // Here CurrentWordIndex is compared with nWords and with 1, while
                         // getWordAt and the forward walk treat wordIndex as zero-based up to

@@ -4,11 +4,9 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using ZensaVel.Sources.PDFTron;
 using System.Security.Cryptography;
 
 using ZensaVel.Sources.Dialogs;
-using ZensaVel.Sources.Search;
 
 namespace ZensaVel
 {

@@ -808,7 +808,7 @@ namespace ZensaVel
             this.setSelected(currentRect);
 
             Highlight hl = currentRect.highlight;
-            if (hl == null || hl.LinkType == LinkTypes.MARKER) return;
+            if (hl == null || hl.LinkType == LinkTypes.NONE) return;
 
             this.hidePolarMenu(this.highlightRectPolarMenu);
             if (hl.LinkType == LinkTypes.PAGENO)
@@ -1148,7 +1148,7 @@ namespace ZensaVel
             if (mainWindow.CurrentCommand == MainWindow.HighlighCommand && currentRect != null)
             {
                 if (currentRect.Width > 1 && this.highlighterPolarMenu.Visibility != Visibility.Visible &&
-                   ((mainWindow.CurrentHighlighterMode == HighlighterToolInfo.HilighterModes.MarkerHighlighter &&
+                   ((mainWindow.CurrentHighlighterMode == HighlighterToolInfo.HilighterModes.RectHighlighter &&
                         currentRect.Height > 1) || 
                        (mainWindow.CurrentHighlighterMode == HighlighterToolInfo.HilighterModes.TextHighlighter &&
                         currentRect.highlight.IsTextHighlight == true)))

@@ -57,6 +57,13 @@ namespace ZensaVel.sdfEngine
 
         public static int FIRSTPAGE = 52;
 
+        public enum SDF_VERSION { I_VERSION_2 = 200 }
+
+        // Bits of SDFFormat.style. The file format's values are not in the source; these plain
+        // bit flags were chosen.
+        [Flags]
+        public enum SDF_FONT_STYLE { I_FS_ITALIC = 1, I_FS_BOLD = 2, I_FS_UNDERLINE = 4 }
+
         public static FontInstaller fontInstaller = null;
 
         private int pgWidth, pgHeight;
