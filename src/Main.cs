@@ -284,8 +284,17 @@ namespace ZensaVel
         
             command.Dispose();
             
+            int deletedIndex = Groups.IndexOf(group);
             Groups.Remove(group);
-            
+            // The group saved at exit for the next start must exist: a later one moves down by
+            // one, and the deleted one itself gives way to the first group.
+            if (_lastGroupIndex > deletedIndex)
+                _lastGroupIndex--;
+            else if (_lastGroupIndex == deletedIndex)
+            {
+                _lastGroupIndex = 0;
+                _currentGroup = Groups[0];
+            }
         }
 
         //checks whether any group of the library still holds a book with this name

@@ -208,8 +208,10 @@ namespace ZensaVel {
       for(int i = 0; i < internalLinkRect.Count; ++i) {
         Rect r = internalLinkRect[i];
         Highlight hl = new Highlight(zenrinixDoc, CurrentPageB1, "PDFLink", r.X, r.Y, r.Width, r.Height, Colors.LightBlue);
-        hl.LinkType = types[i];
+        // The Link setter guesses a type from the text, so the type checkLinks reported is set
+        // after it.
         hl.Link = link[i];
+        hl.LinkType = types[i];
         // Link rectangles always get a marked rect so that they stay visible.
         HighlightControl rectControl = RectangleFactory(hl, true);
         currentPageAnnots.Add(rectControl);

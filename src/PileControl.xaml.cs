@@ -110,8 +110,14 @@ namespace ZensaVel
                                 book.BookStatus = LoadingStates.LOADING;
                                 // Overwrite is allowed because checkAndGetNewFileName either
                                 // deleted a file unknown to the library or picked a numbered name
-                                // that did not exist.
-                                File.Copy(originalFileName, newFileName, overwrite: true);
+                                // that did not exist. MOVE moves the file into the library, and
+                                // LINK leaves it where it is, so the book keeps its own path.
+                                if (currentAddFileType == AddTypes.LINK)
+                                    newFileName = originalFileName;
+                                else if (currentAddFileType == AddTypes.MOVE)
+                                    File.Move(originalFileName, newFileName, overwrite: true);
+                                else
+                                    File.Copy(originalFileName, newFileName, overwrite: true);
                                 book.FilePathAndName = newFileName;
                                 book.BookStatus = LoadingStates.NOT_INDEXED;
                             }

@@ -22,21 +22,10 @@ namespace ZensaVel
         { 
             get 
             {
-                    if (direction == ZenrinixDoc.ReadingOrder.LTR)
-                    {
-                        // Here CurrentWordIndex is compared with nWords and with 1, while
-                        // getWordAt and the forward walk treat wordIndex as zero-based up to
-                        // nWords - 1.
-                        if (CurrentWordIndex == sortedLines[currentLineIndex].nWords)
-                            return true;
-                    }
-                    else
-                    {
-                        if (CurrentWordIndex == 1)
-                            return true;
-                    }
-
-                return false; 
+                    // getWordAt and the forward walk count wordIndex from 0 in reading order in
+                    // either direction, and SDFLine.readAllData appends one space after the line's
+                    // last word, so that word is at nWords - 2.
+                    return CurrentWordIndex == sortedLines[currentLineIndex].nWords - 2;
             } 
         }
         public SDFWordIterator(ZenrinixSDFDoc sdfDoc, int pgIndex, ZenrinixDoc.ReadingOrder ro, bool startFromBegnining, Dictionary<string, string> ep) : this(sdfDoc, pgIndex, ro, startFromBegnining, ep, default(Rect))

@@ -45,7 +45,7 @@ namespace ZensaVel
 			{
 				try
 				{
-					pdftron.PDF.Page pdfPg = ((ZenrinixPDFDoc)(this.container.ActivePageViewer.zenrinixDoc)).getPDFPage(pgNumB1);
+					pdftron.PDF.Page pdfPg = ((ZenrinixPDFDoc)od).getPDFPage(pgNumB1);
 					pdftron.SDF.Obj page = pdfPg.GetSDFObj();
 					pdftron.SDF.Obj tObj = page.FindObj("Thumb");
 					if (tObj != null)

@@ -918,11 +918,10 @@ namespace ZensaVel
                                 }
 
                                 // A URI action without a string URI, or one that is not a
-                                // dictionary, ends the scan. Links after it on the page are not
-                                // reported.
+                                // dictionary, is skipped and the scan goes on with the next link.
                                 if (uri == null)
                                 {
-                                    return;
+                                    continue;
                                 }
 
                                 linkTo.Add(uri);
@@ -931,7 +930,7 @@ namespace ZensaVel
                             }
                             else
                             {
-                                return;
+                                continue;
                             }
                         }
 

@@ -445,7 +445,8 @@ namespace ZensaVel
 					printRangeLastPageNo = dlg.PageRange.PageTo;
 				}
 
-				// DPI is a member, so this value stays in effect for rendering after printing.
+				// DPI is a member used by rendering too, so its value is put back after printing.
+				int displayDPI = DPI;
 				DPI = 300;
 
 				DrawingVisual drawingVisual;
@@ -486,6 +487,7 @@ namespace ZensaVel
 					// print the drawing context
 					dlg.PrintVisual (drawingVisual, (mainResDict["Pages"] as string) + pageIndexB1);
 				}
+				DPI = displayDPI;
 			}
 		}
 
@@ -564,7 +566,7 @@ namespace ZensaVel
             SDFPage tmpPage = sdfDoc.getSDFPage (pgNo);
 
             Rect lineRect = new Rect ();
-            lineRect.X = 0; lineRect.Y = (y-1); lineRect.Width = tmpPage.getWidth (); lineRect.Height = (y+2);
+            lineRect.X = 0; lineRect.Y = (y-1); lineRect.Width = tmpPage.getWidth (); lineRect.Height = 3;
             int pgH = tmpPage.getHeight ();
 
             SDFWordIterator sdfWordIter = new SDFWordIterator (this, pgNo, readingOrder, true, null, lineRect);

@@ -679,11 +679,10 @@ namespace ZensaVel
         public void searchBritannica()
         {
             HighlightControl hl = null;
-            List<UserControl> annots = getAnnotsForPage(this.CurrentPageB1);
             if (currentRect != null)
                 hl = currentRect;
             else
-                foreach (UserControl u in annots)
+                foreach (UserControl u in currentPageAnnots)
                     if (u.GetType().Equals(typeof(HighlightControl)))
                     {
                         hl = (HighlightControl)u;
@@ -1481,8 +1480,12 @@ namespace ZensaVel
 
             try
             {
-                WriteableBitmap bmp = copyIntoBitmap((BitmapSource)this.PageImage.Source, 
-                    pt.X, pt.Y, currentRect.Width, currentRect.Height);
+                // The crop is in the bitmap's pixels, which follow its own DPI: an SDF page has two
+                // pixels to each device-independent unit.
+                BitmapSource pageBmp = (BitmapSource)this.PageImage.Source;
+                double pxPerUnit = pageBmp.DpiX / 96.0;
+                WriteableBitmap bmp = copyIntoBitmap(pageBmp, 
+                    pt.X * pxPerUnit, pt.Y * pxPerUnit, currentRect.Width * pxPerUnit, currentRect.Height * pxPerUnit);
                 if (bmp != null)
                     Clipboard.SetData(DataFormats.Bitmap, bmp);
             }
