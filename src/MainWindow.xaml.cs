@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 using ZensaVel.sdfEngine;
 
@@ -123,9 +124,9 @@ namespace ZensaVel
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (ActivePageViewer != null && ActivePageViewer.zenrinixDoc != null)
+            if (IsDocOpen)
                 ActivePageViewer.saveAnnotations();
-            if (LibMan != null && LibMan.CurrentLib != null)
+            if (LibMan.CurrentLib != null)
             {
                 LibMan.CurrentLib.updateCurrentStatus();
                 LibMan.CurrentLib.Dispose();
@@ -189,7 +190,9 @@ namespace ZensaVel
             ActivePageViewer.setZenrinixDoc(doc);
             ActivePageViewer.documentPageChanged(true);
 
-            TheThumbnailsDlg.initContents(doc);
+            // A thumbnails worker cancelled above reports its end at a higher priority than this
+            // call, so it is free again when the thumbnails of this book are started.
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => TheThumbnailsDlg.initContents(doc)));
             if (doc is ZenrinixPDFDoc)
                 TheTOCDlg.initContents(((ZenrinixPDFDoc)doc).getFirstBookmark());
         }
@@ -217,7 +220,7 @@ namespace ZensaVel
         private void showLibrary()
         {
             HideChildToolbars();
-            if (ActivePageViewer != null && ActivePageViewer.zenrinixDoc != null)
+            if (IsDocOpen)
                 ActivePageViewer.showBritannicaIcon(false);
             ReaderPanel.Visibility = Visibility.Collapsed;
             libraryUI.Visibility = Visibility.Visible;
