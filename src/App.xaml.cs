@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Windows;
 
 namespace ZensaVel
@@ -16,6 +17,9 @@ namespace ZensaVel
 
         public App()
         {
+            // SDF books hold their text in the windows-1256 code page (SDFWord.ToString), which
+            // .NET offers only once its code-page encodings are registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             mainTextResourceDictionary = (ResourceDictionary)LoadComponent(new Uri("/ZensaVel;component/MainText.xaml", UriKind.Relative));
         }
     }

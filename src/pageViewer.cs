@@ -837,7 +837,8 @@ namespace ZensaVel
         {
                             try
                 {
-                    System.Diagnostics.Process.Start(fileName);
+                    // The shell opens the link with its own program (a browser for an address).
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fileName) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {

@@ -60,5 +60,21 @@ namespace ZensaVel.Tests
             Assert.True(Match("Dynamic", "True", "dynamic"));
             Assert.False(Match("static", "False", "dynamic"));
         }
+
+        [Fact]
+        public void IndexedWordsAreTrimmedLoweredAndAtLeastThreeLong()
+        {
+            MethodInfo filter = typeof(SearchDatabaseManager).GetMethod("filterWord", BindingFlags.NonPublic | BindingFlags.Instance);
+            object index = RuntimeHelpers.GetUninitializedObject(typeof(SearchDatabaseManager));
+            string Filter(string word) => (string)filter.Invoke(index, new object[] { word });
+
+            Assert.Equal("book", Filter("(Book),"));
+            Assert.Equal("abc", Filter("abc"));
+            Assert.Equal("a1b2", Filter("A1B2"));
+            Assert.Null(Filter("it's"));
+            Assert.Null(Filter("ab."));
+            Assert.Null(Filter("...ab"));
+            Assert.Null(Filter("..."));
+        }
     }
 }
