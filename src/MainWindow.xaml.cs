@@ -125,7 +125,12 @@ namespace ZensaVel
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             if (IsDocOpen)
+            {
                 ActivePageViewer.saveAnnotations();
+                // Nothing may still draw with the PDF SDK when it ends below.
+                ActivePageViewer.closeDoc();
+            }
+            TheThumbnailsDlg.clearContents();
             if (LibMan.CurrentLib != null)
             {
                 LibMan.CurrentLib.updateCurrentStatus();
