@@ -181,7 +181,6 @@ namespace ZensaVel
                 ActivePageViewer = new PageViewer(this, "ThePageViewer");
                 displayGrid.Children.Add(ActivePageViewer.TheScrollViewer);
             }
-            ActivePageViewer.AddToNavHistory = addToNavHistory;
             TheToolbar.resetButtons();
             TheThumbnailsDlg.clearContents();
             TheTOCDlg.clearContents();
