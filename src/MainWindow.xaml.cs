@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Threading;
 
 using ZensaVel.sdfEngine;
 
@@ -194,9 +193,7 @@ namespace ZensaVel
             ActivePageViewer.setZenrinixDoc(doc);
             ActivePageViewer.documentPageChanged(true);
 
-            // A thumbnails worker cancelled above reports its end at a higher priority than this
-            // call, so it is free again when the thumbnails of this book are started.
-            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => TheThumbnailsDlg.initContents(doc)));
+            TheThumbnailsDlg.initContents(doc);
             if (doc is ZenrinixPDFDoc)
                 TheTOCDlg.initContents(((ZenrinixPDFDoc)doc).getFirstBookmark());
         }

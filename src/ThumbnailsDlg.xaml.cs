@@ -17,6 +17,8 @@ namespace ZensaVel
 
 		private object threadingControlObj;
 
+		private ZenrinixDoc nextDocToPrepare = null;
+
 		public ThumbnailsDlg()
 		{
 			this.InitializeComponent();
@@ -122,6 +124,14 @@ namespace ZensaVel
 		private void prepareThumbnails_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			ZenrinixDoc od = e.Result as ZenrinixDoc;
+			// A document given while the cancelled worker was ending is prepared now.
+			if (this.nextDocToPrepare != null)
+			{
+				od = this.nextDocToPrepare;
+				this.nextDocToPrepare = null;
+				this.prepareThumbnailsBW.RunWorkerAsync(od);
+				return;
+			}
 			this.ThumbnailsList.Focus();
 		}
 
@@ -145,6 +155,7 @@ namespace ZensaVel
 		public void clearContents()
 		{
 			this.prepareThumbnailsBW.CancelAsync();
+			this.nextDocToPrepare = null;
 
 			lock (this.threadingControlObj)
 			{
@@ -159,7 +170,11 @@ namespace ZensaVel
 			ZenrinixDoc od = ZenrinixDoc.getTheRightZenrinixDoc(srcDoc.FilePathAndName);
 			od.openForNormalRenderingOnly(srcDoc.FilePathAndName);
 
-			this.prepareThumbnailsBW.RunWorkerAsync(od);
+			// A cancelled worker that has not yet reported its end starts this document when it does.
+			if (this.prepareThumbnailsBW.IsBusy)
+				this.nextDocToPrepare = od;
+			else
+				this.prepareThumbnailsBW.RunWorkerAsync(od);
 		}
 
 		private void ThumbnailsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
