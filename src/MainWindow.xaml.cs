@@ -171,6 +171,9 @@ namespace ZensaVel
             ZenrinixDoc doc = ZenrinixDoc.getTheRightZenrinixDoc(filePathAndName);
             if (doc == null)
                 return;
+            // The open book is saved first, so that reopening it reads its latest annotations.
+            if (IsDocOpen)
+                ActivePageViewer.saveAnnotations();
             doc.openForPageDisplay(filePathAndName);
             if (pageNoB1 > 0)
                 doc.LastViewedPageNoB1 = pageNoB1;
@@ -190,6 +193,7 @@ namespace ZensaVel
 
             showReader(false);
             ActivePageViewer.renderPageCompletedEventListeners += OnOpenedPageRendered;
+            ActivePageViewer.AddToNavHistory = addToNavHistory;
             ActivePageViewer.setZenrinixDoc(doc);
             ActivePageViewer.documentPageChanged(true);
 

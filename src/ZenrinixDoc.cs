@@ -243,6 +243,18 @@ namespace ZensaVel
             return null;
         }
 
+        /// <summary>
+        /// The book ID made from its name. The same name gives the same ID in every run, as the
+        /// .ant header and the library and index databases need; string.GetHashCode changes per run.
+        /// </summary>
+        public static int idFromName(string name)
+        {
+            int id = 0;
+            foreach (char c in name)
+                id = unchecked(id * 31 + c);
+            return id;
+        }
+
         #region data extraction
         public abstract string getTextFromRect(int pageNoIndexB1, double x, double y, double w, double h);
         public abstract List<Rect> getWordsRectsFromRect(int pageNoIndexB1, double x, double y, double w, double h, ref string theText);

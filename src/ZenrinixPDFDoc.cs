@@ -159,7 +159,7 @@ namespace ZensaVel
                 DocumentName = Path.GetFileNameWithoutExtension(fileName);
                 // The ID depends only on the file name without its extension. Two files with the
                 // same name in different folders get the same ID.
-                ID = DocumentName.GetHashCode();
+                ID = idFromName(DocumentName);
 
                 _annotMan = new AnnotationsManager(this);
                 openAnnotationsFile();

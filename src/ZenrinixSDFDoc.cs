@@ -271,7 +271,7 @@ namespace ZensaVel
 
 			// The ID comes from the file name without extension, so two files with the same name
 			// get the same ID.
-			ID = (DocumentName.GetHashCode());
+			ID = idFromName(DocumentName);
 			
 			_annotMan = new AnnotationsManager (this);
 			
@@ -566,7 +566,7 @@ namespace ZensaVel
             SDFPage tmpPage = sdfDoc.getSDFPage (pgNo);
 
             Rect lineRect = new Rect ();
-            lineRect.X = 0; lineRect.Y = (y-1); lineRect.Width = tmpPage.getWidth (); lineRect.Height = 3;
+            lineRect.X = 0; lineRect.Y = (y-1); lineRect.Width = tmpPage.getWidth (); lineRect.Height = (y+2);
             int pgH = tmpPage.getHeight ();
 
             SDFWordIterator sdfWordIter = new SDFWordIterator (this, pgNo, readingOrder, true, null, lineRect);
@@ -588,7 +588,8 @@ namespace ZensaVel
                     wordRect.Y = sdfWordIter.CurrentLine.top * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.down;
                     wordRect.Height = (sdfWordIter.CurrentLine.bottom - sdfWordIter.CurrentLine.top) * 72000 / 4800;
 
-                    if (wordRect.X <= x && wordRect.Right >= x)
+                    // The band also keeps the lines below the point, so the word's y is tested too.
+                    if (wordRect.X <= x && wordRect.Right >= x && wordRect.Y <= y && wordRect.Bottom >= y)
                     {
                         theWord = sdfWord.ToString ();
                         break;

@@ -137,6 +137,9 @@ namespace ZensaVel
             this.inkCanvasPolarMenu = new InkCanvasPolarContextMenu();
             this.inkCanvasPolarMenu.Visibility = Visibility.Collapsed;
             this.mainWindow.OverlayLayer.Children.Add(inkCanvasPolarMenu);
+            // The menus sit on the overlay, outside the page, so a release on one of their items
+            // reaches only the main window; any release there hides them, as the library does.
+            this.mainWindow.MouseUp += new MouseButtonEventHandler(PolarMenus_MouseUp);
 
             res = new ResourceDictionary();
             res.Source = new Uri("/sources/PolarMenus/D1PolarMenuTemplates.xaml", UriKind.Relative);
@@ -295,9 +298,9 @@ namespace ZensaVel
                 }
             this._zenrinixDoc = value;
             if (this._zenrinixDoc.LastViewedPageNoB1 > 0)
-                this.prepareForPageChange(_zenrinixDoc.LastViewedPageNoB1, true);
+                this.prepareForPageChange(_zenrinixDoc.LastViewedPageNoB1, bAddToNavHistory);
             else
-                this.prepareForPageChange(1, true);
+                this.prepareForPageChange(1, bAddToNavHistory);
         }
 
         public void showBitmap(BitmapSource bmpsrc)
@@ -1586,6 +1589,15 @@ namespace ZensaVel
         private void hidePolarMenu(UserControl currentPolarMenu)
         {
             currentPolarMenu.Visibility = Visibility.Collapsed;
+        }
+
+        private void PolarMenus_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            this.hidePolarMenu(this.polarMenu);
+            this.hidePolarMenu(this.highlighterPolarMenu);
+            this.hidePolarMenu(this.highlightRectPolarMenu);
+            this.hidePolarMenu(this.notePolarMenu);
+            this.hidePolarMenu(this.inkCanvasPolarMenu);
         }
 
         public BitmapSource AntiAliasedBmpSource { get { return _antiAliasedBmpSource; } set { _antiAliasedBmpSource = value; } }
