@@ -76,7 +76,8 @@ namespace pdftron.PDF
         }
 
         /// <summary>
-        /// The first entry of the outline. It is not valid when the file has no outline.
+        /// The first entry of the outline. It is not valid when the file has no outline. Entries
+        /// with no destination, such as those that only group others, are kept.
         /// </summary>
         public Bookmark GetFirstBookmark()
         {
@@ -84,7 +85,7 @@ namespace pdftron.PDF
             lock (sync)
             {
                 Bookmarks bookmarks;
-                if (open().TryGetBookmarks(out bookmarks, false) && bookmarks != null)
+                if (open().TryGetBookmarks(out bookmarks, true) && bookmarks != null)
                 {
                     roots = bookmarks.Roots;
                 }
