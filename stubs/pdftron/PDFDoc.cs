@@ -153,7 +153,8 @@ namespace pdftron.PDF
             {
                 if (cropBoxes[pageNoB1] == null)
                 {
-                    cropBoxes[pageNoB1] = Rect.FromPig(pigPage(pageNoB1).CropBox.Bounds);
+                    PigPage page = pigPage(pageNoB1);
+                    cropBoxes[pageNoB1] = Rect.FromPig(page.CropBox.GetVisibleBounds(page.Rotation));
                 }
                 return cropBoxes[pageNoB1].Copy();
             }
@@ -308,7 +309,9 @@ namespace pdftron.PDF
         }
 
         /// <summary>
-        /// The crop box in PDF user space (origin at the bottom left, 72 units an inch).
+        /// The crop box as the page is displayed (72 units an inch): its bottom left corner is
+        /// (0, 0), where word and link boxes are measured from and where pdfium's bitmap starts,
+        /// and with /Rotate 90 or 270 its width and height are swapped.
         /// </summary>
         public Rect GetCropBox()
         {
