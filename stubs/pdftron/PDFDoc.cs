@@ -76,7 +76,8 @@ namespace pdftron.PDF
         }
 
         /// <summary>
-        /// The first entry of the outline. It is not valid when the file has no outline.
+        /// The first entry of the outline. It is not valid when the file has no outline. Entries
+        /// with no destination, such as those that only group others, are kept.
         /// </summary>
         public Bookmark GetFirstBookmark()
         {
@@ -84,7 +85,7 @@ namespace pdftron.PDF
             lock (sync)
             {
                 Bookmarks bookmarks;
-                if (open().TryGetBookmarks(out bookmarks, false) && bookmarks != null)
+                if (open().TryGetBookmarks(out bookmarks, true) && bookmarks != null)
                 {
                     roots = bookmarks.Roots;
                 }
@@ -152,7 +153,8 @@ namespace pdftron.PDF
             {
                 if (cropBoxes[pageNoB1] == null)
                 {
-                    cropBoxes[pageNoB1] = Rect.FromPig(pigPage(pageNoB1).CropBox.Bounds);
+                    PigPage page = pigPage(pageNoB1);
+                    cropBoxes[pageNoB1] = Rect.FromPig(page.CropBox.GetVisibleBounds(page.Rotation));
                 }
                 return cropBoxes[pageNoB1].Copy();
             }
@@ -307,7 +309,9 @@ namespace pdftron.PDF
         }
 
         /// <summary>
-        /// The crop box in PDF user space (origin at the bottom left, 72 units an inch).
+        /// The crop box as the page is displayed (72 units an inch): its bottom left corner is
+        /// (0, 0), where word and link boxes are measured from and where pdfium's bitmap starts,
+        /// and with /Rotate 90 or 270 its width and height are swapped.
         /// </summary>
         public Rect GetCropBox()
         {
