@@ -113,13 +113,13 @@ namespace ZensaVel
             }
             if (_currentLibrary.CurrentGroup != null)
             {
+                TheTabControl.SelectedIndex = _currentLibrary.Groups.IndexOf(_currentLibrary.CurrentGroup);
                 if (_currentLibrary.CurrentGroup.LastReadBookIndex != -1)
                 {
                     // The stored last-read index may point past the end of the group's list. Any
                     // failure simply leaves the preview hidden.
                     try
                     {
-                        TheTabControl.SelectedIndex = _currentLibrary.Groups.IndexOf(_currentLibrary.CurrentGroup);
                         BookInfo lastReadBook = _currentLibrary.CurrentGroup.BooksInfo[_currentLibrary.CurrentGroup.LastReadBookIndex];
                         BookThumbnailBorder.Visibility = Visibility.Visible;
                         BookThumbnail.Source = lastReadBook.Thumbnail;
