@@ -151,9 +151,9 @@ namespace ZensaVel
             TheTabControl.Items.Remove(itemToDrag);
             TheTabControl.Items.Insert(selGrpIndex - 1, itemToDrag);
             TheTabControl.Items.Refresh();
-            TheTabControl.SelectedIndex = selGrpIndex - 1;
-
             _currentLibrary.moveGroup((BooksGroupInfo)(itemToDrag.Tag), selGrpIndex - 1);
+
+            TheTabControl.SelectedIndex = selGrpIndex - 1;
         }
         private void OnMoveGroupDown(object sender, ExecutedRoutedEventArgs e)
         {
@@ -166,9 +166,9 @@ namespace ZensaVel
             TheTabControl.Items.Remove(itemToDrag);
             TheTabControl.Items.Insert(selGrpIndex + 1, itemToDrag);
             TheTabControl.Items.Refresh();
-            TheTabControl.SelectedIndex = selGrpIndex + 1;
-
             _currentLibrary.moveGroup((BooksGroupInfo)(itemToDrag.Tag), selGrpIndex + 1);
+
+            TheTabControl.SelectedIndex = selGrpIndex + 1;
         }
         public void OnDeleteGroup(object sender, ExecutedRoutedEventArgs e)
         {
