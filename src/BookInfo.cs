@@ -278,9 +278,9 @@ namespace ZensaVel
 			}
 
 			string strToSave = _filePathAndName;
-			// Paths under My Documents are stored relative to it. read adds the prefix back only
-			// when the stored text starts with "\ZensaVel".
-			if (strToSave.StartsWith(LibraryInfo.MyDocumentsPath))
+			// Paths under My Documents\ZensaVel are stored relative to My Documents, as read adds
+			// the prefix back only when the stored text starts with "\ZensaVel".
+			if (strToSave.StartsWith(LibraryInfo.MyDocumentsPath + "\\ZensaVel"))
 			{
 				strToSave = strToSave.Substring(LibraryInfo.MyDocumentsPath.Length);
 			}

@@ -359,16 +359,16 @@ namespace ZensaVel
 
                         }
                     }
-                    //if the book is from My Documents path 
+                    //if the book is the library's own copy
 
                     if (File.Exists(book.FilePathAndName))
                     {
 
                         try
                         {
-                            // The document itself is deleted only when its path lies under My
-                            // Documents. Files elsewhere are left on disk.
-                            if (book.FilePathAndName.StartsWith(MyDocumentsPath))
+                            // The document itself is deleted only when it is the library's own
+                            // copy in LibraryPath. Linked files and files elsewhere are left on disk.
+                            if (book.FilePathAndName.StartsWith(LibraryPath))
                                 File.Delete(book.FilePathAndName);
 
                         }

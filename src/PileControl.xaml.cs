@@ -529,6 +529,7 @@ namespace ZensaVel
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                currentAddFileType = AddTypes.COPY;
                 startAddingBooks(files);
             }
         }
