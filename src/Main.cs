@@ -551,6 +551,9 @@ namespace ZensaVel
         //updates the library info before closing it
         public void updateCurrentStatus()
         {
+            // Indexing is stopped first (the index closes with it), so the statuses and indexed
+            // pages saved below are the ones it stopped at.
+            dbMan.Dispose();
             try
             {
                 // The general row is written only when both a last group index and a current group

@@ -53,6 +53,11 @@ namespace ZensaVel
 
         public void Dispose()
         {
+            // Indexing stops, and its current book is let go, before the index connection closes;
+            // with the queue emptied, no other book is started.
+            indexingQ.Clear();
+            terminateThread = true;
+            lock (threadSynchObject) { }
             Dispose(true);
             GC.SuppressFinalize(this);
         }
