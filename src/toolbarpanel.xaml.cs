@@ -51,8 +51,8 @@ namespace ZensaVel
                 string addBooksInProgress = dict[msg] as string;
                 MessageDlgBox dlg = new MessageDlgBox(MessageDlgBox.DialogType.YesNoDlg, null, addBooksInProgress);
                 dlg.ShowDialog();
-                // Any result other than "no", including a dismissed dialog, goes on to cancel and
-                // close.
+                // "yes" goes on to cancel and close; "no", which a dismissed dialog also answers,
+                // keeps the window open.
                 if (dlg.result == "no")
                 {
                     return;

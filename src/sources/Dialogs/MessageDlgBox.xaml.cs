@@ -4,7 +4,7 @@ namespace ZensaVel.Sources.Dialogs
 {
     /// <summary>
     /// Modal message box with OK, or Yes and No. result is "ok", "yes" or "no" after ShowDialog;
-    /// a box closed any other way leaves it empty.
+    /// a Yes/No box closed any other way answers "no", an OK box so closed leaves it empty.
     /// </summary>
     public partial class MessageDlgBox : Window
     {
@@ -20,6 +20,8 @@ namespace ZensaVel.Sources.Dialogs
             MessageField.Text = message;
             OkBtn.Visibility = type == DialogType.OkDlg ? Visibility.Visible : Visibility.Collapsed;
             YesBtn.Visibility = NoBtn.Visibility = type == DialogType.YesNoDlg ? Visibility.Visible : Visibility.Collapsed;
+            if (type == DialogType.YesNoDlg)
+                result = "no";
         }
 
         private void OkBtn_Click(object sender, RoutedEventArgs e)
