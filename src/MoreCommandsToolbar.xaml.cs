@@ -75,13 +75,14 @@ namespace ZensaVel
         }
 
         /// <summary>
-        /// There is no source of trial information, so setMessage is not called and the box shows
-        /// without the trial text and its Activate button.
+        /// There is no source of trial information, so the box says the copy is not activated and
+        /// shows its Activate button.
         /// </summary>
         private void AboutBtn_Click(object sender, RoutedEventArgs e)
         {
             this.Hide();
             AboutDlg aboutDlg = new AboutDlg();
+            aboutDlg.setMessage(App.mainTextResourceDictionary["NotActivated"] as string);
             aboutDlg.Owner = Application.Current.MainWindow;
             aboutDlg.ShowDialog();
         }
