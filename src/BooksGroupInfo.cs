@@ -137,7 +137,7 @@ namespace ZensaVel
                                  try
                                  {
                                      //take care, as we don't want to delete anything outside of our database
-                                     if (book.FilePathAndName.StartsWith(LibraryInfo.MyDocumentsPath))
+                                     if (book.FilePathAndName.StartsWith(LibraryInfo.MyDocumentsPath + "\\ZensaVel"))
                                      {
                                          //check to see that the file being deleted is one of those we have been putting into library
                                          //and it is not some other file accidentally!
