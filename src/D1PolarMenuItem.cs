@@ -51,7 +51,7 @@ namespace ZensaVel
 			DependencyProperty.Register("InnerRadius", typeof(double),
 			typeof(D1PolarMenuItem));
 		public static readonly DependencyProperty OuterRadiusProperty =
-			DependencyProperty.Register("OuterRadiusProperty", typeof(double),
+			DependencyProperty.Register("OuterRadius", typeof(double),
 			typeof(D1PolarMenuItem));
 		public static readonly DependencyProperty CenterRadiusProperty =
 			DependencyProperty.Register("CenterRadius", typeof(double),
@@ -304,11 +304,16 @@ namespace ZensaVel
 		#region Static Variables
 		protected sealed override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
 		{
+			// An item pressed itself holds the mouse, and the base click runs the command (or
+			// drops it when the pointer has left); only a press made elsewhere, such as on the
+			// menu's owner, and released here runs it below.
+			bool bPressedHere = this.IsMouseCaptured;
 			base.OnMouseLeftButtonUp(e);
 			if (this.Command != null && this.Command.CanExecute(this.CommandParameter))
 			{
 
-				this.Command.Execute(this.CommandParameter);
+				if (!bPressedHere)
+					this.Command.Execute(this.CommandParameter);
 				// Left unhandled so the release still bubbles to parent elements.
 				e.Handled = false;
 			}
@@ -340,11 +345,15 @@ namespace ZensaVel
 			base.OnMouseEnter(e);
 			if (customToolTip != null)
 			{
-				// Disposing the earlier timer keeps at most one pending tooltip tick per item.
-				if(tooltipTimer!=null)
-					tooltipTimer.Dispose();
-				// One-shot timer: it fires after 500 ms and never repeats.
-				tooltipTimer = new Timer(showToolTipThread, null, 500, System.Threading.Timeout.Infinite);
+				// Disposing the earlier timer keeps at most one pending tooltip tick per item. The
+				// field is taken in one step, as the tick on a pool thread may clear it meanwhile.
+				Timer oldTimer = Interlocked.Exchange(ref tooltipTimer, null);
+				if(oldTimer!=null)
+					oldTimer.Dispose();
+				// One-shot timer: it fires after 500 ms and never repeats. It is its own state, so
+				// its tick can tell whether it is still the item's timer.
+				tooltipTimer = new Timer(showToolTipThread);
+				tooltipTimer.Change(500, System.Threading.Timeout.Infinite);
 				customToolTip.PlacementTarget = this;
 				bShowToolTip = true;
 			}
@@ -369,14 +378,14 @@ namespace ZensaVel
 		}
 		private void showToolTipThread(Object param)
 		{
-			if (tooltipTimer != null)
+			// param is the timer that ticked; one that a later enter has replaced does nothing.
+			if (tooltipTimer == param)
 			{
 				// The tick acts only while the pointer is still over the item, and it drops its
-				// own timer before posting.
-				if (bShowToolTip)
+				// own timer, and only its own, before posting.
+				if (bShowToolTip && Interlocked.CompareExchange(ref tooltipTimer, null, (Timer)param) == param)
 				{
-					tooltipTimer.Dispose();
-					tooltipTimer = null;
+					((Timer)param).Dispose();
 					context.Post(showToolTip, null);
 				}
 			}
