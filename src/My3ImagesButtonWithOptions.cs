@@ -48,12 +48,15 @@ namespace ZensaVel
         protected override sealed void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             _theImage.Source = _imageD;
-            if (buttonMouseDownTimer != null)
+            // The field is taken in one step, as the tick on a pool thread may clear it meanwhile.
+            Timer oldTimer = Interlocked.Exchange(ref buttonMouseDownTimer, null);
+            if (oldTimer != null)
             {
-                buttonMouseDownTimer.Dispose();
+                oldTimer.Dispose();
             }
-            buttonMouseDownTimer = null;
-            buttonMouseDownTimer = new Timer(MouseDownTimer, null, Delay, Timeout.Infinite);
+            // The timer is its own state, so its tick can tell whether it is still the current one.
+            buttonMouseDownTimer = new Timer(MouseDownTimer);
+            buttonMouseDownTimer.Change(Delay, Timeout.Infinite);
         }
 
         /// <summary>
@@ -61,22 +64,22 @@ namespace ZensaVel
         /// </summary>
         protected override sealed void OnMouseUp(MouseButtonEventArgs e)
         {
-            if (buttonMouseDownTimer != null)
+            Timer oldTimer = Interlocked.Exchange(ref buttonMouseDownTimer, null);
+            if (oldTimer != null)
             {
-                buttonMouseDownTimer.Dispose();
-                buttonMouseDownTimer = null;
+                oldTimer.Dispose();
             }
         }
 
         /// <summary>
-        /// Runs on a pool thread; the null check skips a timer already cancelled by mouse-up, and
-        /// the UI work is posted to the captured context.
+        /// Runs on a pool thread with obj the timer that ticked; a timer already cancelled by
+        /// mouse-up or replaced by a new press is no longer in the field and does nothing, and the
+        /// UI work is posted to the captured context.
         /// </summary>
         public void MouseDownTimer(Object obj)
         {
-            if (buttonMouseDownTimer != null) {
-                buttonMouseDownTimer.Dispose();
-                buttonMouseDownTimer = null;
+            if (Interlocked.CompareExchange(ref buttonMouseDownTimer, null, (Timer)obj) == obj) {
+                ((Timer)obj).Dispose();
                 _context.Post(MouseDownFromTimer, obj);
             }
         }
@@ -114,13 +117,13 @@ namespace ZensaVel
             }
             else  // ==> panel is in the right ==>  horizontal child toolbar to be Displayed
             {
-                optionsWindow.Top = ownerWindow.RenderSize.Height - optionsWindow.Height - ownerWindow.TheToolbar.RenderSize.Height;
+                optionsWindow.Top = ownerWindow.RenderSize.Height - optionsWindow.Height - ownerWindow.TheToolbar.RenderSize.Height + ownerWindow.Top;
                 if (myPoint.X + optionsWindow.Width <= ownerWindow.ActualWidth) // space to the right is enough for the window
                 {
-                    optionsWindow.Left = myPoint.X;
+                    optionsWindow.Left = myPoint.X + ownerWindow.Left;
                 } else // not enough space to the right, align with the right edge
                 {
-                    optionsWindow.Left = ownerWindow.ActualWidth - optionsWindow.Width;
+                    optionsWindow.Left = ownerWindow.ActualWidth - optionsWindow.Width + ownerWindow.Left;
                 }
             }
             optionsWindow.Show();

@@ -60,16 +60,10 @@ namespace ZensaVel
                 else
                 {
                     _theMainWindow.LibMan.CurrentLib.AddBooksThread.CancelAsync();
-                    // Waits on the UI thread for up to about 10 seconds, one second per check. The
-                    // loop does not stop early once the worker finishes, it just skips the sleep,
-                    // and the window closes even if the worker is still busy.
-                    for (int i = 0; i < 10; i++)
-                    {
-                        if (_theMainWindow.LibMan.CurrentLib.AddBooksThread.IsBusy)
-                        {
-                            System.Threading.Thread.Sleep(1000);
-                        }
-                    }
+                    // The worker's end is reported on this thread, so this thread does not wait for
+                    // it: the close is done again once the worker has ended.
+                    _theMainWindow.LibMan.CurrentLib.AddBooksThread.RunWorkerCompleted += delegate { CloseBtn_Click(sender, e); };
+                    return;
                 }
             }
 
@@ -215,15 +209,15 @@ namespace ZensaVel
                 // A window taller than wide is treated as having a flat bottom toolbar, so the
                 // pop-up sits above it. Its left edge is clamped so it stays inside the window
                 // width.
-                _moreCommandsToolbar.Top = theTopMainWindow.RenderSize.Height - _moreCommandsToolbar.Height - theTopMainWindow.TheToolbar.RenderSize.Height;
+                _moreCommandsToolbar.Top = theTopMainWindow.RenderSize.Height - _moreCommandsToolbar.Height - theTopMainWindow.TheToolbar.RenderSize.Height + theTopMainWindow.Top;
 
                 if (scrnPnt.X + _moreCommandsToolbar.Width <= theTopMainWindow.ActualWidth)
                 {
-                    _moreCommandsToolbar.Left = scrnPnt.X;
+                    _moreCommandsToolbar.Left = scrnPnt.X + theTopMainWindow.Left;
                 }
                 else
                 {
-                    _moreCommandsToolbar.Left = theTopMainWindow.ActualWidth - _moreCommandsToolbar.Width;
+                    _moreCommandsToolbar.Left = theTopMainWindow.ActualWidth - _moreCommandsToolbar.Width + theTopMainWindow.Left;
                 }
             }
             _moreCommandsToolbar.Show();
