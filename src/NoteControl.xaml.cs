@@ -65,9 +65,7 @@ namespace ZensaVel
                 // The grip sits at its XAML spot for a 100-wide note, so the offset is the growth;
                 // e.g. width 160 gives X = 60.
                 this.resizeNoteTranslateTransform.X = value - this.InitialNoteWidth;
-                // Y here is the full height, not the growth; MyHeight's setter recomputes it from
-                // the height change.
-                this.resizeNoteTranslateTransform.Y = this.MyHeight;
+                this.resizeNoteTranslateTransform.Y = this.MyHeight - this.InitialNoteHeight;
                 // Size is stored in document units so it survives zoom changes.
                 this.TheNote.W = thePageViewer.scrnScaleToDoc(value);
             }
