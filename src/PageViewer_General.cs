@@ -22,9 +22,10 @@ namespace ZensaVel {
       Dispose(false);
     }
     protected void Dispose(bool calledByUser) {
-      // The flag makes closeDoc run at most once, whether Dispose or the finalizer gets here
-      // first.
-      if(!m_disposed) {
+      // The flag makes closeDoc run at most once. closeDoc works on the page's WPF controls,
+      // which only their own thread may touch, so the finalizer (calledByUser false) leaves it;
+      // the document has a finalizer of its own.
+      if(!m_disposed && calledByUser) {
         closeDoc();
         m_disposed = true;
       }
@@ -145,8 +146,9 @@ namespace ZensaVel {
     }
 
     public virtual void updateCurrentPage() {
-      // Skips rendering until both pixel sizes are set, since a zero size gives nothing to draw.
-      if(WidthInPix == 0 || HeightInPix == 0)
+      // Skips rendering until both pixel sizes are set, since a zero size gives nothing to draw,
+      // and while no document is set, as either size setter comes here before one is.
+      if(WidthInPix == 0 || HeightInPix == 0 || zenrinixDoc == null)
         return;
       
       pageBmpSource  = zenrinixDoc.getPageImage(CurrentPageB1, WidthInPix, HeightInPix, false);      

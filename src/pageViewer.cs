@@ -183,7 +183,11 @@ namespace ZensaVel
         {
             this.CancelWorkers();
            _antiAliasedBmpSource = null;
-            base.closeDoc();
+            // Under the lock the workers draw with, so none draws while the document is disposed.
+            lock (_zenrinixDockLock)
+            {
+                base.closeDoc();
+            }
         }
 
         private void CancelWorkers()
@@ -264,6 +268,7 @@ namespace ZensaVel
                         {
                             this.TheScrollViewer.ScrollToBottom();
                         }
+                        e.Handled = true;
                         break;
 
                     default:
@@ -381,7 +386,18 @@ namespace ZensaVel
             if (e.Cancel || this.zenrinixDoc == null) return;
 
             int pageNo = this.CurrentPageB1;
-            BitmapSource bmpSrc = zenrinixDoc.getPageImage(pageNo, (int) (this.WidthInPix / 2), (int) (this.HeightInPix / 2), true);
+            BitmapSource bmpSrc;
+            // The document is replaced and disposed under this lock after the workers are
+            // cancelled, so a cancelled worker draws no more from it.
+            lock (_zenrinixDockLock)
+            {
+                if (worker.CancellationPending || this.zenrinixDoc == null)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, (int) (this.WidthInPix / 2), (int) (this.HeightInPix / 2), true);
+            }
             if (bmpSrc == null)
             {
                 e.Cancel = true;
@@ -417,7 +433,18 @@ namespace ZensaVel
             if (e.Cancel || this.zenrinixDoc == null) return;
 
             int pageNo = this.CurrentPageB1;
-            BitmapSource bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix, this.HeightInPix, false);                           
+            BitmapSource bmpSrc;
+            // The document is replaced and disposed under this lock after the workers are
+            // cancelled, so a cancelled worker draws no more from it.
+            lock (_zenrinixDockLock)
+            {
+                if (worker.CancellationPending || this.zenrinixDoc == null)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix, this.HeightInPix, false);
+            }
 
             e.Result = bmpSrc;
             lastRenderedPage = pageNo;
@@ -471,7 +498,18 @@ namespace ZensaVel
 
             int t1 = System.Environment.TickCount;
             int pageNo = this.CurrentPageB1;
-            BitmapSource bmpSrc = zenrinixDoc.getPageImage(pageNo, (int)(this.WidthInPix / 2), (int)(this.HeightInPix / 2), true);
+            BitmapSource bmpSrc;
+            // The document is replaced and disposed under this lock after the workers are
+            // cancelled, so a cancelled worker draws no more from it.
+            lock (_zenrinixDockLock)
+            {
+                if (worker.CancellationPending || this.zenrinixDoc == null)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, (int)(this.WidthInPix / 2), (int)(this.HeightInPix / 2), true);
+            }
             if (bmpSrc == null)
             {
                 e.Cancel = true;
