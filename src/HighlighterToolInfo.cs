@@ -15,12 +15,11 @@ namespace ZensaVel
         private Color _color;
         public HilighterModes hlMode;
         public Brush hlBrush;
-        private static Dictionary<Color, Brush> usedBrushes;
+        private static Dictionary<Color, Brush> usedBrushes = new Dictionary<Color, Brush>();
 
         // Constructor
         public HighlighterToolInfo()
         {
-            usedBrushes = new Dictionary<Color, Brush>();
         }
 
 

@@ -35,8 +35,8 @@ namespace ZensaVel
                 this._imageU = new BitmapImage(new Uri(value + "u.png", UriKind.Relative));
                 this._imageD = new BitmapImage(new Uri(value + "d.png", UriKind.Relative));
                 this._imageF = new BitmapImage(new Uri(value + "f.png", UriKind.Relative));
-                // Setting TheImage always shows the unchecked image, whatever IsChecked is.
-                this._theImage.Source = this._imageU;
+                // Shows the image of the current state, which may have been set first.
+                this._theImage.Source = this.IsChecked == true ? this._imageD : this._imageU;
             }
         }
 
