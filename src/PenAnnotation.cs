@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using System.Windows.Ink;
 using System.Windows.Markup;
@@ -53,7 +54,11 @@ namespace ZensaVel
                 StringReader sr = new StringReader(str);
                 object content = null;
                 XmlReader reader = XmlReader.Create(sr);
-                content = XamlReader.Load(reader);
+                // XamlWriter writes the strokes as a StrokeCollection element holding their ink
+                // (ISF) data in base64, and only that ink data is read back.
+                reader.MoveToContent();
+                if (reader.LocalName == "StrokeCollection")
+                    content = new StrokeCollection(new MemoryStream(Convert.FromBase64String(reader.ReadElementContentAsString())));
 
                 if (content != null && content is StrokeCollection)
                 {
