@@ -455,7 +455,7 @@ namespace ZensaVel
                             {
                                 // Each image is named by its AnnotID, so two highlights with the
                                 // same ID write to the same file and the later one wins.
-                                FileStream file1 = new FileStream(DirPath + Path.DirectorySeparatorChar + h1.AnnotID + ".png", FileMode.Create);
+                                using FileStream file1 = new FileStream(DirPath + Path.DirectorySeparatorChar + h1.AnnotID + ".png", FileMode.Create);
                                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                                 encoder.Interlace = PngInterlaceOption.On;
                                 encoder.Frames.Add(BitmapFrame.Create(bmSrc));
@@ -495,8 +495,7 @@ namespace ZensaVel
                 if (fs != null)
                     fs.Close();
 
-                if (exceptDlg.result == "ok")
-                    return;
+                return;
             }
             
             hw.Close();
