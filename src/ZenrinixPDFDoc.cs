@@ -193,11 +193,6 @@ namespace ZensaVel
                         dataPdfDoc.Close();
                     }
                 }
-                if (fastRenderPdfDoc != null)
-                {
-                    fastRenderPdfDoc.Close();
-                }
-                dataPdfDoc.Close();
             }
 
             normalRenderPdfDoc = null;
