@@ -660,12 +660,12 @@ namespace ZensaVel
             }
             else
             {
-                // When searching backwards from the same position, the iterator first steps back
-                // over the words of the previous match. Otherwise the same match would be found
-                // again.
+                // When searching backwards from the same position, the iterator, left on the last
+                // word of the previous match, first steps back to its first word. The next step
+                // then tests the word before the match, so the same match is not found again.
                 if (bNext == false)
                 {
-                    for (int iii = 0; iii < wordsToFind.Length; iii++)
+                    for (int iii = 1; iii < wordsToFind.Length; iii++)
                     {
                         curWord = _pdfWordIterator.getPreviousWord();
                     }
@@ -1295,6 +1295,12 @@ namespace ZensaVel
         /// </summary>
         public override string getPreviousWord()
         {
+            // A forward step past the page's last word leaves an invalid line; a step back from
+            // there gives that last word again.
+            if (line != null && !line.IsValid())
+            {
+                line = getLastLine();
+            }
             while (line != null && line.IsValid())
             {
                 if (this.direction == ZenrinixDoc.ReadingOrder.LTR)
