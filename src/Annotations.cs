@@ -346,7 +346,7 @@ namespace ZensaVel
             // FileMode.Create truncates an existing file, so a partial save (fewer pages, or some
             // kinds switched off) replaces everything previously stored in that file.
             FileStream file = new FileStream(fileName, FileMode.Create);
-            BinaryWriter bw = new BinaryWriter(file);
+            using BinaryWriter bw = new BinaryWriter(file);
             // Header order is signature, version, name, id, start page, page count;
             // getAnnotFileInfo() and open() read these fields back in exactly this order, so none
             // can be moved or dropped without changing both readers.
@@ -429,7 +429,7 @@ namespace ZensaVel
         {
             // Cleanup starts at page 1 because entry 0 never holds file data; afterwards the lists
             // are emptied and the document reference dropped, so the manager cannot be used again.
-            for (int z = zenrinixDoc.NPages, i = 1; i < z; i++)
+            for (int z = zenrinixDoc.NPages, i = 1; i <= z; i++)
             {
                 foreach (Highlight hl in highlightsB1[i])
                 {
@@ -462,7 +462,7 @@ namespace ZensaVel
                 // see the values they passed in.
                 return; //If the path does not exist we just take it that there are no hl recorded
             }
-            BinaryReader br = new BinaryReader(file);
+            using BinaryReader br = new BinaryReader(file);
 
             if (!br.ReadString().Equals(SIGNATURE))
             {
@@ -513,7 +513,7 @@ namespace ZensaVel
                 return; //If the path does not exist we just take it that there are no hl recorded
             }
             short annotFileVersion;
-            BinaryReader br = new BinaryReader(file);
+            using BinaryReader br = new BinaryReader(file);
 
             if (!br.ReadString().Equals(SIGNATURE))
             {
