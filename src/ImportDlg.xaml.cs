@@ -82,7 +82,7 @@ namespace ZensaVel
             dlg.FileOk += new System.ComponentModel.CancelEventHandler(OnOpen);
             dlg.CheckFileExists = true;
             dlg.CheckPathExists = true;
-            dlg.Filter = "Annotation files (*.ant)|*.*";
+            dlg.Filter = "Annotation files (*.ant)|*.ant";
             dlg.ShowDialog();
         }
 
@@ -99,7 +99,18 @@ namespace ZensaVel
             fileFromPg = 1;
             int fileNPages = pageViewer.zenrinixDoc.NPages;
             this.fileName = dlg.FileName;
-            pageViewer.zenrinixDoc.AnnotMan.getAnnotFileInfo(this.fileName, ref fileFromPg, ref fileNPages);
+            try
+            {
+                pageViewer.zenrinixDoc.AnnotMan.getAnnotFileInfo(this.fileName, ref fileFromPg, ref fileNPages);
+            }
+            catch (Exception exc)
+            {
+                // A file of another book, or not an annotations file, is refused with its reason.
+                MessageDlgBox msgBox = new MessageDlgBox(MessageDlgBox.DialogType.OkDlg, null, exc.Message);
+                msgBox.ShowDialog();
+                OtherControls.IsEnabled = OKBtn.IsEnabled = false;
+                return;
+            }
             // A file starting at page 3 with 4 pages covers pages 3 to 6.
             fileToPg = fileFromPg + fileNPages - 1;
             PageRngLbl.Content = "pages " + fileFromPg + " - " + fileToPg;
