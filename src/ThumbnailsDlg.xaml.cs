@@ -57,9 +57,9 @@ namespace ZensaVel
 						int h = tmbImg.GetImageHeight();
 						//save in raster (RGB) format and display as bitmap
 						pdftron.PDF.Image2RGB img_converter = new pdftron.PDF.Image2RGB(tmbImg);
-						// Row bytes rounded up to whole bytes: 3 channels of 8 bits at w=100 gives
-						// (2400+7)/8 = 300.
-						int stride = ((w * tmbImg.GetBitsPerComponent() * 3) + 7) / 8;
+						// The converter gives 3 channels of 8 bits whatever the image's own depth, so
+						// a row takes 3 bytes a pixel: w=100 gives 300.
+						int stride = w * 3;
 						byte[] raster = new byte[stride * h];
 
 						pdftron.Filters.FilterReader reader = new pdftron.Filters.FilterReader(img_converter);
