@@ -82,10 +82,11 @@ namespace ZensaVel
 		SDFLine getLineAt(int idx)
 		{
             SDFLine newLine = null;
-            // Out-of-range indexes return null and leave currentLineIndex and word unchanged.
+            // Out-of-range indexes return null and leave line, currentLineIndex and word unchanged.
             if (idx >= 0 && idx < GetNumLines())
             {
                 newLine = sortedLines[idx];
+                line = newLine;
                 currentLineIndex = idx;
                 word = null;
             }
@@ -95,17 +96,14 @@ namespace ZensaVel
 
         public SDFWord getWordAt(int lineIndex, int wordIndex)
         {
-          // Set before the range check so currentLineIndex follows lineIndex even when the line
-          // index is out of range.
-          currentLineIndex = lineIndex;
             SDFLine line = getLineAt(lineIndex); 
             if (line == null)
                 return null;
             if ((wordIndex < 0) || (wordIndex > line.nWords - 1))
                 return null;
             
-            // On success the iterator's current word moves here, but the current line used by
-            // getNextSDFWord and getPreviousWord is not changed.
+            // On success the iterator's current word moves here, and getLineAt has moved the
+            // current line used by getNextSDFWord and getPreviousWord to its line.
             word = line.words[wordIndex];
             return word;
         }
