@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 using ZensaVel.sdfEngine;
@@ -42,6 +43,38 @@ namespace ZensaVel.Tests
                     Assert.Equal(0, Decode(ref font.data));
                     Assert.NotEmpty(font.data);
                 }
+            }
+        }
+
+        [Fact]
+        public void EntryNameWithoutDotIsTheWholeName()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                UdfWriter.Write(path, "pack", new[]
+                {
+                    new KeyValuePair<string, byte[]>("Arial", UdfWriter.BlankFont),
+                    new KeyValuePair<string, byte[]>("Times.ttf", UdfWriter.BlankFont),
+                });
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+                using (SDFDataInputStream dis = new SDFDataInputStream(fs))
+                {
+                    dis.readTag();
+                    dis.readSDFShort();
+                    dis.skipSDF(dis.readSDFInt());
+                    Assert.Equal(2, dis.readSDFShort());
+                    FontResource first = new FontResource();
+                    FontResource second = new FontResource();
+                    first.read(dis);
+                    second.read(dis);
+                    Assert.Equal("Arial", first.fontName);
+                    Assert.Equal("Times", second.fontName);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

@@ -12,7 +12,7 @@ namespace ZensaVel.Tests
     ///   "udf1" tag, short version 0x64, int absolute offset of the directory,
     ///   the pack name (skipped by the reader), then at that offset:
     ///   short entry count, and per entry a 32-byte NUL-padded file name (the font name is the
-    ///   part before the first '.'), int payload size, int absolute payload offset;
+    ///   part before the first '.' or NUL), int payload size, int absolute payload offset;
     ///   the payloads follow the directory.
     ///
     /// Payload: magic1, magic2, the number of context states (0 means 256), then the bits of

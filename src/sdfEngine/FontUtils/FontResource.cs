@@ -27,10 +27,10 @@ namespace ZensaVel.sdfEngine.FontUtils
 
         public void read(SDFDataInputStream dis)
         {
-            // The name field is a fixed 32 bytes. Text from the first '.' onward is cut off, and a
-            // name without '.' makes Substring throw.
+            // The name field is a fixed 32 bytes, padded with zeros. Text from the first '.' or the
+            // first zero onward is cut off, so a name without '.' keeps its whole text.
             fontName = dis.readSDFString(32);
-            fontName = fontName.Substring(0, fontName.IndexOf('.'));
+            fontName = fontName.Split('.', '\0')[0];
             dataSize = dis.readSDFInt();
             offset = dis.readSDFInt();
             data = null;
