@@ -103,11 +103,11 @@ namespace ZensaVel.sdfEngine {
                 int green = sdfDocument.getColor(cIndex).G & 0xff;
                 int blue = sdfDocument.getColor(cIndex).B & 0xff;
 
-                // In int arithmetic ~v is -v-1, so red 200 at tint 50 gives ~(int)(-201 * 0.5 +
-                // 0.5) = ~(-100) = 99.
-                red = ~((int)(~red * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
-                green = ~((int)(~green * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
-                blue = ~((int)(~blue * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
+                // The tint scales each channel's distance from white, so red 200 at tint 50 gives
+                // ~(int)(55 * 0.5 + 0.5) = ~28, whose low byte is 227, and tint 0 gives white.
+                red = ~((int)((~red & 0xff) * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
+                green = ~((int)((~green & 0xff) * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
+                blue = ~((int)((~blue & 0xff) * sdfDocument.getFormat(formatIndex).tint / 100.0 + 0.5));
 
                 color = Color.FromRgb((byte)red, (byte)green, (byte)blue);
             } else {
