@@ -70,15 +70,14 @@ namespace ZensaVel.sdfEngine
 
         public Pen getPen(double scale, double resolution)
         {
-            int penW = 0;
-            if (penW == 0)
+            // penWidth is in points; for example, scale 1, width 2 and 96 dpi give
+            // (int)(2.67+0.5)=3. A pen that rounds to 0 at a small scale keeps a width of 1, while a
+            // block with pen width 0 has no outline.
+            int penW = (int)(scale * data.penWidth * resolution / 72.0 + 0.5);
+            if (penW == 0 && data.penWidth > 0)
             {
                 penW = 1;
             }
-
-            // penWidth is in points; for example, scale 1, width 2 and 96 dpi give
-            // (int)(2.67+0.5)=3. This overwrites the value set above, so the width can round to 0.
-            penW = (int)(scale * data.penWidth * resolution / 72.0 + 0.5);
 
             Brush strokeColor = new SolidColorBrush(getColorObject(data.penColor));
 
@@ -114,13 +113,13 @@ namespace ZensaVel.sdfEngine
             int penW = (int)(scale * data.penWidth * resolution / 72.0 + 0.5);
 
             // The stroke is centred on the edge, so the rect is inset by half a pen on each side
-            // to keep the outline inside the block's bounds.
+            // to keep the outline inside the block's bounds; a side thinner than the pen becomes 0.
             if (data.penWidth > 1)
             {
                 rect.X += penW / 2.0;
                 rect.Y += penW / 2.0;
-                rect.Width -= penW;
-                rect.Height -= penW;
+                rect.Width = System.Math.Max(0, rect.Width - penW);
+                rect.Height = System.Math.Max(0, rect.Height - penW);
             }
 
             return rect;
