@@ -363,7 +363,7 @@ namespace ZensaVel.sdfEngine
                         if (endLineNo + 1 < page.getBlock(blockSeq).data.nLines)
                         {
                             rX = (int)(down + page.getBlock(blockSeq).data.lines[endLineNo + 1].top * 15);
-                            if (ytempRecLast > result[space - 1].X && ytempRecLast > rX)
+                            if (rX > result[space - 1].X && ytempRecLast > rX)
                                 ytempRecLast = rX;
                         }
                         result[space - 1].Width = xtempRecLast - result[space - 1].X;

@@ -52,7 +52,8 @@ namespace ZensaVel.sdfEngine
             string wo;
             Encoding anEncoding = Encoding.GetEncoding("windows-1256");
             Encoding unicode = Encoding.Unicode;
-            byte[] unicodeBytes = Encoding.Convert(anEncoding, unicode, chars);
+            // A word with no characters has no chars array and gives an empty string.
+            byte[] unicodeBytes = Encoding.Convert(anEncoding, unicode, chars ?? new byte[0]);
             Char[] unicodeChars = new Char[unicode.GetCharCount(unicodeBytes, 0, unicodeBytes.Length)];
             unicode.GetChars(unicodeBytes, 0, unicodeBytes.Length, unicodeChars, 0);
             wo = new String(unicodeChars);

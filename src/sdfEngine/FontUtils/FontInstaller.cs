@@ -88,11 +88,11 @@ namespace ZensaVel.sdfEngine.FontUtils
                     // write uncompressed data to temporary file
                     fontRes[k].tempFontFile = Path.GetTempFileName() + ".ttf";
 
-                    FileStream fontStream = new FileStream(fontRes[k].tempFontFile, FileMode.Create);
-                    BinaryWriter bw = new BinaryWriter(fontStream);
-                    bw.Write(tt[0]);
-                    bw.Close();
-                    fontStream.Close();
+                    using (FileStream fontStream = new FileStream(fontRes[k].tempFontFile, FileMode.Create))
+                    using (BinaryWriter bw = new BinaryWriter(fontStream))
+                    {
+                        bw.Write(tt[0]);
+                    }
 
                     // The FontFamily points at the temp folder with the font name as the fragment,
                     // so WPF looks the family up by its internal name inside that folder.
