@@ -560,6 +560,11 @@ namespace ZensaVel
                 if (words[i].Length > 0) wordsList.Add(words[i]);
             }
             words = wordsList.ToArray();
+            // Text of separators alone holds no word, so nothing matches.
+            if (words.Length == 0)
+            {
+                return new Hashtable();
+            }
             // One word is looked up directly. Several words need either all of them on the same
             // page, or, with ConsecutiveWords, the same words as an unbroken phrase.
             if (words.Length == 1)

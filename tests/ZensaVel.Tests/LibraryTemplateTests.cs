@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace ZensaVel.Tests
@@ -54,6 +56,36 @@ namespace ZensaVel.Tests
                         using (SQLiteDataReader rdr = command.ExecuteReader())
                             Assert.False(rdr.Read());
                     }
+                }
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
+                File.Delete(copy);
+            }
+        }
+
+        [Fact]
+        public void ShippedIndexAnswersASearchOfSeparatorsWithNoMatches()
+        {
+            string copy = Path.GetTempFileName();
+            File.Copy(TemplatePath("Main library index.db"), copy, true);
+            try
+            {
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + copy))
+                {
+                    connection.Open();
+                    // The index manager on the shipped template, searched as the library find does.
+                    SearchDatabaseManager index = (SearchDatabaseManager)RuntimeHelpers.GetUninitializedObject(typeof(SearchDatabaseManager));
+                    System.GC.SuppressFinalize(index);
+                    typeof(SearchDatabaseManager).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(index, connection);
+                    Dictionary<string, string> options = new Dictionary<string, string>
+                    {
+                        { "matchCase", "False" }, { "ignoreDiac", "True" }, { "ignoreHamza", "True" },
+                        { "wholeWord", "False" }, { "ConsecutiveWords", "False" }
+                    };
+                    Assert.Empty(index.find("physics", options, 3));
+                    Assert.Empty(index.find(", .", options, 3));
                 }
             }
             finally
