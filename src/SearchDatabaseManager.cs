@@ -251,13 +251,15 @@ namespace ZensaVel
             {
                 SearchParameters sp = (SearchParameters)param;
                 // Nothing is left to index. A book waiting for deletion is moved to
-                // READY_TO_DELETE so that its deletion can go ahead.
+                // READY_TO_DELETE so that its deletion can go ahead, and the next queued book is
+                // started.
                 if (sp.bookInfo.BookStatus == LoadingStates.INDEXED || sp.bookInfo.BS_markedForDeletion)
                 {
                     if (sp.bookInfo.BookStatus == LoadingStates.TO_BE_DELETED)
                     {
                         sp.bookInfo.BookStatus = LoadingStates.READY_TO_DELETE;
                     }
+                    _context.Post(indexNextInQ, true);
                     return;
                 }
                 int startPageIndex = -1;
@@ -357,12 +359,17 @@ namespace ZensaVel
                         }
                     }
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    sp.bookInfo.LastIndexedPage = startPageIndex;
-                    // The book is left as INDEXING so that initIndexingQ queues it again.
+                    // The page being indexed is not complete, so resume starts at it again. A
+                    // failure before the first page leaves the resume point as it was.
+                    if (startPageIndex != -1)
+                        sp.bookInfo.LastIndexedPage = startPageIndex - 1;
+                    // The book is left as INDEXING so that initIndexingQ queues it again, and the
+                    // next queued book is started.
                     sp.bookInfo.BookStatus = LoadingStates.INDEXING;
-                    throw ex;
+                    _context.Post(indexNextInQ, true);
+                    return;
                 }
                 finally
                 {
@@ -373,8 +380,8 @@ namespace ZensaVel
                     oDoc = null;
                 }
                 // A book only becomes INDEXED when it was neither stopped nor marked for deletion.
-                // Otherwise it stays INDEXING for a later resume. Only this path and the early
-                // returns above start the next queued book.
+                // Otherwise it stays INDEXING for a later resume. Only this path, a failure and the
+                // early returns above start the next queued book.
                 if (!sp.bookInfo.BS_markedForDeletion && !terminateThread)
                 {
                     sp.bookInfo.BookStatus = LoadingStates.INDEXED;
