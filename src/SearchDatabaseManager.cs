@@ -286,10 +286,14 @@ namespace ZensaVel
                         }
                         if (startPageIndex > 0)
                         {
-                            string deleteCommand = "delete from words_pos where book_index=" + sp.bookInfo.ID + " and page_no=" + startPageIndex + ";";
-                            SQLiteCommand command = new SQLiteCommand(deleteCommand, connection);
-                            command.ExecuteNonQuery();
-                            command.Dispose();
+                            // The index connection is used by one thread at a time.
+                            lock (connection)
+                            {
+                                string deleteCommand = "delete from words_pos where book_index=" + sp.bookInfo.ID + " and page_no=" + startPageIndex + ";";
+                                SQLiteCommand command = new SQLiteCommand(deleteCommand, connection);
+                                command.ExecuteNonQuery();
+                                command.Dispose();
+                            }
                         }
                         else
                         {
@@ -300,26 +304,33 @@ namespace ZensaVel
                     {
                         // A book_name row means the book is already in the index, so it is marked
                         // indexed without reading its pages.
-                        SQLiteCommand command = new SQLiteCommand("select * from book_name where bookindex=" + oDoc.ID + ";", connection);
-                        SQLiteDataReader SQLReader = command.ExecuteReader();
-                        if (SQLReader.Read())
+                        lock (connection)
                         {
-                            sp.bookInfo.BookStatus = LoadingStates.INDEXED;
-                            oDoc.Dispose();
-                            oDoc = null;
-                            _context.Post(indexNextInQ, true);
-                            return;
+                            SQLiteCommand command = new SQLiteCommand("select * from book_name where bookindex=" + oDoc.ID + ";", connection);
+                            SQLiteDataReader SQLReader = command.ExecuteReader();
+                            if (SQLReader.Read())
+                            {
+                                SQLReader.Close();
+                                command.Dispose();
+                                sp.bookInfo.BookStatus = LoadingStates.INDEXED;
+                                oDoc.Dispose();
+                                oDoc = null;
+                                _context.Post(indexNextInQ, true);
+                                return;
+                            }
+                            SQLReader.Close();
+                            command.Dispose();
+                            sp.bookInfo.BookStatus = LoadingStates.INDEXING;
+                            int groupID = sp.bookInfo.ParentGroup.ID;
+                            // The stage column holds the group ID. Category searches (searchRange 2)
+                            // and moveBook rely on it.
+                            command = new SQLiteCommand("insert into book_name (bookindex,name,stage) values (@bookindex,@name,@stage);", sp.connection);
+                            command.Parameters.AddWithValue("@bookindex", oDoc.ID.ToString());
+                            command.Parameters.AddWithValue("@name", oDoc.DocumentName);
+                            command.Parameters.AddWithValue("@stage", groupID.ToString());
+                            command.ExecuteNonQuery();
+                            command.Dispose();
                         }
-                        sp.bookInfo.BookStatus = LoadingStates.INDEXING;
-                        int groupID = sp.bookInfo.ParentGroup.ID;
-                        // The stage column holds the group ID. Category searches (searchRange 2)
-                        // and moveBook rely on it.
-                        command = new SQLiteCommand("insert into book_name (bookindex,name,stage) values (@bookindex,@name,@stage);", sp.connection);
-                        command.Parameters.AddWithValue("@bookindex", oDoc.ID.ToString());
-                        command.Parameters.AddWithValue("@name", oDoc.DocumentName);
-                        command.Parameters.AddWithValue("@stage", groupID.ToString());
-                        command.ExecuteNonQuery();
-                        command.Dispose();
                         startPageIndex = 1;
                     }
                     // The index is always built with these iterator settings, whatever options are
@@ -405,16 +416,21 @@ namespace ZensaVel
                         // Only filtered words of 3 to 30 characters are stored.
                         if (text.Length <= 30 && text.Length >= 3)
                         {
-                            nTotalWords++;
-                            int wordIndex = findWord(text);
-                            if (wordIndex == -1)
+                            // The index connection is used by one thread at a time, here one
+                            // word at a time, so a search waits for no more than one word.
+                            lock (connection)
                             {
-                                nUniqueWords++;
-                                wordIndex = insertUniqueWord(text);
+                                nTotalWords++;
+                                int wordIndex = findWord(text);
+                                if (wordIndex == -1)
+                                {
+                                    nUniqueWords++;
+                                    wordIndex = insertUniqueWord(text);
+                                }
+                                // The block number is always stored as 0, and last_word records
+                                // whether the word ends its line.
+                                insertWordId(wordIndex, doc.ID, wordIterator.CurrentPageIndexB1,0, wordIterator.CurrentLineIndex, wordIterator.CurrentWordIndex, wordIterator.IsCurWordLastWord);
                             }
-                            // The block number is always stored as 0, and last_word records
-                            // whether the word ends its line.
-                            insertWordId(wordIndex, doc.ID, wordIterator.CurrentPageIndexB1,0, wordIterator.CurrentLineIndex, wordIterator.CurrentWordIndex, wordIterator.IsCurWordLastWord);
                         }
                     }
 
@@ -432,23 +448,29 @@ namespace ZensaVel
         /// </summary>
         public void deleteBook(BookInfo book)
         {
-            string commandString = "delete from book_name where bookindex=" + book.ID + ";";
-            SQLiteCommand command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+            lock (connection)
+            {
+                string commandString = "delete from book_name where bookindex=" + book.ID + ";";
+                SQLiteCommand command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
 
-            commandString = "delete from words_pos where book_index=" + book.ID + ";";
-            command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+                commandString = "delete from words_pos where book_index=" + book.ID + ";";
+                command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
+            }
 
         }
         public void moveBook(BookInfo book, BooksGroupInfo toGroup)
         {
-            string commandString = "update book_name set stage="+toGroup.ID+" where bookindex=" + book.ID;
-            SQLiteCommand command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+            lock (connection)
+            {
+                string commandString = "update book_name set stage="+toGroup.ID+" where bookindex=" + book.ID;
+                SQLiteCommand command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
+            }
 
         }
         //==========================================================================================================
@@ -464,6 +486,8 @@ namespace ZensaVel
                 SQLiteDataReader SQLReader = command.ExecuteReader();
                 if (!SQLReader.Read())
                 {
+                    SQLReader.Close();
+                    command.Dispose();
                     // -1 means the word is not yet in the words table.
                     return -1;
                 }
@@ -572,23 +596,28 @@ namespace ZensaVel
             {
                 return new Hashtable();
             }
-            // One word is looked up directly. Several words need either all of them on the same
-            // page, or, with ConsecutiveWords, the same words as an unbroken phrase.
-            if (words.Length == 1)
+            // The index connection is used by one thread at a time, so indexing waits while
+            // the search runs.
+            lock (connection)
             {
-                return searchForSingleWord(words[0], findOptions, searchRange);
-            }
-            else
-            {
-                if(findOptions["ConsecutiveWords"].Equals(true.ToString()))
+                // One word is looked up directly. Several words need either all of them on the
+                // same page, or, with ConsecutiveWords, the same words as an unbroken phrase.
+                if (words.Length == 1)
                 {
-                    return searchForMultiConsecutiveWords(words, findOptions, searchRange);
+                    return searchForSingleWord(words[0], findOptions, searchRange);
                 }
                 else
                 {
-                    return searchForMultiWords(words, findOptions, searchRange);
-                }
+                    if(findOptions["ConsecutiveWords"].Equals(true.ToString()))
+                    {
+                        return searchForMultiConsecutiveWords(words, findOptions, searchRange);
+                    }
+                    else
+                    {
+                        return searchForMultiWords(words, findOptions, searchRange);
+                    }
                 
+                }
             }
         }
         /// <summary>
