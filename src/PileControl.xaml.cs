@@ -69,6 +69,10 @@ namespace ZensaVel
 
         void addBookInfoBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {            
+            // Books queued after the loop found the queue empty, while the worker was still
+            // busy, are added now; a cancelled worker is not started again.
+            if (!e.Cancelled && booksToAddQueue.Count > 0)
+                addBookInfoBW.RunWorkerAsync(booksToAddQueue);
         }
 
         private void addBookInfoBW_DoWork(object sender, DoWorkEventArgs e)
@@ -82,7 +86,10 @@ namespace ZensaVel
             string libraryPath = _currentLibrary.LibraryPath;
             while (q.Count > 0 && !worker.CancellationPending)
             {
-                BookInfo book = q.Dequeue();
+                // The UI thread adds to the queue while this loop takes from it.
+                BookInfo book;
+                lock (q)
+                    book = q.Dequeue();
                 string originalFileName = book.FilePathAndName;
                 string newFileName = null;
                 // As written, checkAndGetNewFileName always returns AddNew, so the Cancel branch
@@ -135,9 +142,11 @@ namespace ZensaVel
 
                                 // LibraryPath is joined by plain concatenation, so it must end
                                 // with a directory separator. For example, "report.doc" becomes
-                                // LibraryPath + "report_converted.pdf". This name does not go
-                                // through checkAndGetNewFileName.
+                                // LibraryPath + "report_converted.pdf". checkAndGetNewFileName
+                                // numbers it when a book of the library has that name already,
+                                // such as "report.ppt" converted before.
                                 newFileName = _currentLibrary.LibraryPath + Path.GetFileNameWithoutExtension(originalFileName) + "_converted.pdf";
+                                checkAndGetNewFileName(originalFileName, ref newFileName);
 
                                 lock (book.lockSynchObject)
                                 {
@@ -179,9 +188,10 @@ namespace ZensaVel
                         continue;
                     }
 
-                    // if user clicked stop book should still be there database             
+                    // A book removed while it was added is not read or indexed; the worker goes on
+                    // with the next queued book.
                     if (book.BS_markedForDeletion)
-                        return;
+                        continue;
 
 
                     // get the book info and index it
@@ -203,8 +213,9 @@ namespace ZensaVel
                         // we add this book now by itself and don't use a transaction and
                         // then a background thread to index for faster performance
                         _currentLibrary.addBookToDatabase(book);
-                        // index this book so it becomes searchable
-                        _currentLibrary.indexBook(book);
+                        // index this book so it becomes searchable; the indexing queue is kept on
+                        // the UI thread, which takes the next book from it
+                        _context.Post(b => _currentLibrary.indexBook((BookInfo)b), book);
                     }
                     catch (Exception ex)
                     {
@@ -213,9 +224,9 @@ namespace ZensaVel
                         // 2)  Or file is not PDF, cannot convert to PDF for indexing
 
                         book.BookStatus = LoadingStates.TO_BE_DELETED;
-                        // Unlike the conversion failure above, here RemoveBook runs directly on
-                        // the worker thread, not through the captured context.
-                        RemoveBook(book);
+                        // As for the conversion failure above, removal is posted to the UI thread,
+                        // as the group's list is the one the view shows.
+                        _context.Post(new SendOrPostCallback(RemoveBook), book);
                         // refresh in order to update the view if it's active while adding
                         // remove if performance poor
                         worker.ReportProgress(1);
@@ -224,6 +235,8 @@ namespace ZensaVel
                 }                
 
             }
+            // Tells the completion that the worker was stopped, and not out of books.
+            e.Cancel = worker.CancellationPending;
 
         }
 
@@ -566,15 +579,17 @@ namespace ZensaVel
 
                 parentControl.SetTipsVisible(false);
             
-                this.booksToAddQueue.Enqueue(book);
+                lock (booksToAddQueue)
+                    this.booksToAddQueue.Enqueue(book);
                 // The book is added to the group before the worker reads it, so the list shows it
                 // at once as a placeholder while it loads.
                 _currentLibrary.addBook(_currentGroup, book);
                 RefreshList();
             }
 
-            // If the worker is busy, its loop drains the newly queued books, so starting it again
-            // is not needed.
+            // If the worker is busy, its loop drains the newly queued books, or, when it has just
+            // found the queue empty, its completion starts it again, so starting it here is not
+            // needed.
             if (!addBookInfoBW.IsBusy)
                 addBookInfoBW.RunWorkerAsync(booksToAddQueue);
         }
