@@ -144,9 +144,9 @@ namespace ZensaVel
         private void OnMoveGroupUp(object sender, ExecutedRoutedEventArgs e)
         {
             int selGrpIndex = TheTabControl.SelectedIndex;
-            // Index 0 cannot move up. The Add tab can never be selected for a move because
-            // selecting it is ignored in TheTabControl_SelectionChanged.
-            if (selGrpIndex < 1) return;
+            // Index 0 cannot move up, nor can the "(+) Add" tab, which is not a group; keyboard tab
+            // switching can select it, as TheTabControl_SelectionChanged only ignores it.
+            if (selGrpIndex < 1 || selGrpIndex == TheTabControl.Items.Count - 1) return;
             TabItem itemToDrag = (TabItem)(TheTabControl.Items[selGrpIndex]);
             TheTabControl.Items.Remove(itemToDrag);
             TheTabControl.Items.Insert(selGrpIndex - 1, itemToDrag);
@@ -182,7 +182,7 @@ namespace ZensaVel
             }
             this.groupsPolarMenu.Visibility = Visibility.Hidden;
             int selectedGroupIndex = TheTabControl.SelectedIndex;
-            if (selectedGroupIndex == -1) return; // There is no group to delete
+            if (selectedGroupIndex == -1 || selectedGroupIndex == TheTabControl.Items.Count - 1) return; // There is no group to delete
             TabItem groupTabToDelete = (TabItem)TheTabControl.Items[selectedGroupIndex];
             // Don't delete predefined group// 
             if (((TextBox)(groupTabToDelete.Header)).Text.Equals("Grade 10"))
@@ -223,7 +223,7 @@ namespace ZensaVel
         {
             this.groupsPolarMenu.Visibility = Visibility.Hidden;
             int selectedGroupIndex = TheTabControl.SelectedIndex;
-            if (selectedGroupIndex == -1) return; // There is no group to rename
+            if (selectedGroupIndex == -1 || selectedGroupIndex == TheTabControl.Items.Count - 1) return; // There is no group to rename
             TabItem groupTabToRename = (TabItem)TheTabControl.Items[selectedGroupIndex];
             // Don't rename predefined group// 
             if (((TextBox)(groupTabToRename.Header)).Text.Equals("Grade 10"))
@@ -652,7 +652,8 @@ namespace ZensaVel
                 mouseDownTimer.Dispose();
 
             mouseDownTimer = null;
-            int selectedGroupIndex = TheTabControl.SelectedIndex;
+            // The pressed tab, which is selected only after this handler.
+            int selectedGroupIndex = TheTabControl.Items.IndexOf(tabHandle.TemplatedParent);
             if (selectedGroupIndex == -1) return; // There is no group selected
             TabItem groupTabToDrag = (TabItem)TheTabControl.Items[selectedGroupIndex];
             // Don't touch predefined group//
