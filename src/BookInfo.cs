@@ -276,6 +276,8 @@ namespace ZensaVel
 			}catch(Exception){
 				// no existing entry, no problem, just don't do anything
 			}
+			reader.Close();
+			cmd2.Dispose();
 
 			string strToSave = _filePathAndName;
 			// Paths under My Documents\ZensaVel are stored relative to My Documents, as read adds

@@ -233,6 +233,8 @@ namespace ZensaVel
                         pos = rdr.GetInt32(rdr.GetOrdinal("posIndex")) + 1;
                    
                     }
+                    rdr.Close();
+                    command.Dispose();
 
            command = new SQLiteCommand("insert into groups (ID,name,positionIndex) values (@id,@name,@pos);", connection);
            command.Parameters.AddWithValue("@id", group.ID);

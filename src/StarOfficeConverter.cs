@@ -131,6 +131,7 @@ namespace ZensaVel
                     oProcess.StartInfo.Arguments = "\"" + OPEN_OFFICE_PATH + "DocumentConverter.py\" \"" + fileName + "\" \"" + outputFileName + "\"";
                     oProcess.Start();
                     oProcess.WaitForExit();
+                    oProcess.Dispose();
                     starOfficeTimer = new System.Timers.Timer();
                     // After 300000 ms, or five minutes, with no further conversion, the service is
                     // shut down, and it fires only once because AutoReset is false.
