@@ -251,13 +251,15 @@ namespace ZensaVel
             {
                 SearchParameters sp = (SearchParameters)param;
                 // Nothing is left to index. A book waiting for deletion is moved to
-                // READY_TO_DELETE so that its deletion can go ahead.
+                // READY_TO_DELETE so that its deletion can go ahead, and the next queued book is
+                // started.
                 if (sp.bookInfo.BookStatus == LoadingStates.INDEXED || sp.bookInfo.BS_markedForDeletion)
                 {
                     if (sp.bookInfo.BookStatus == LoadingStates.TO_BE_DELETED)
                     {
                         sp.bookInfo.BookStatus = LoadingStates.READY_TO_DELETE;
                     }
+                    _context.Post(indexNextInQ, true);
                     return;
                 }
                 int startPageIndex = -1;
@@ -284,10 +286,14 @@ namespace ZensaVel
                         }
                         if (startPageIndex > 0)
                         {
-                            string deleteCommand = "delete from words_pos where book_index=" + sp.bookInfo.ID + " and page_no=" + startPageIndex + ";";
-                            SQLiteCommand command = new SQLiteCommand(deleteCommand, connection);
-                            command.ExecuteNonQuery();
-                            command.Dispose();
+                            // The index connection is used by one thread at a time.
+                            lock (connection)
+                            {
+                                string deleteCommand = "delete from words_pos where book_index=" + sp.bookInfo.ID + " and page_no=" + startPageIndex + ";";
+                                SQLiteCommand command = new SQLiteCommand(deleteCommand, connection);
+                                command.ExecuteNonQuery();
+                                command.Dispose();
+                            }
                         }
                         else
                         {
@@ -298,26 +304,33 @@ namespace ZensaVel
                     {
                         // A book_name row means the book is already in the index, so it is marked
                         // indexed without reading its pages.
-                        SQLiteCommand command = new SQLiteCommand("select * from book_name where bookindex=" + oDoc.ID + ";", connection);
-                        SQLiteDataReader SQLReader = command.ExecuteReader();
-                        if (SQLReader.Read())
+                        lock (connection)
                         {
-                            sp.bookInfo.BookStatus = LoadingStates.INDEXED;
-                            oDoc.Dispose();
-                            oDoc = null;
-                            _context.Post(indexNextInQ, true);
-                            return;
+                            SQLiteCommand command = new SQLiteCommand("select * from book_name where bookindex=" + oDoc.ID + ";", connection);
+                            SQLiteDataReader SQLReader = command.ExecuteReader();
+                            if (SQLReader.Read())
+                            {
+                                SQLReader.Close();
+                                command.Dispose();
+                                sp.bookInfo.BookStatus = LoadingStates.INDEXED;
+                                oDoc.Dispose();
+                                oDoc = null;
+                                _context.Post(indexNextInQ, true);
+                                return;
+                            }
+                            SQLReader.Close();
+                            command.Dispose();
+                            sp.bookInfo.BookStatus = LoadingStates.INDEXING;
+                            int groupID = sp.bookInfo.ParentGroup.ID;
+                            // The stage column holds the group ID. Category searches (searchRange 2)
+                            // and moveBook rely on it.
+                            command = new SQLiteCommand("insert into book_name (bookindex,name,stage) values (@bookindex,@name,@stage);", sp.connection);
+                            command.Parameters.AddWithValue("@bookindex", oDoc.ID.ToString());
+                            command.Parameters.AddWithValue("@name", oDoc.DocumentName);
+                            command.Parameters.AddWithValue("@stage", groupID.ToString());
+                            command.ExecuteNonQuery();
+                            command.Dispose();
                         }
-                        sp.bookInfo.BookStatus = LoadingStates.INDEXING;
-                        int groupID = sp.bookInfo.ParentGroup.ID;
-                        // The stage column holds the group ID. Category searches (searchRange 2)
-                        // and moveBook rely on it.
-                        command = new SQLiteCommand("insert into book_name (bookindex,name,stage) values (@bookindex,@name,@stage);", sp.connection);
-                        command.Parameters.AddWithValue("@bookindex", oDoc.ID.ToString());
-                        command.Parameters.AddWithValue("@name", oDoc.DocumentName);
-                        command.Parameters.AddWithValue("@stage", groupID.ToString());
-                        command.ExecuteNonQuery();
-                        command.Dispose();
                         startPageIndex = 1;
                     }
                     // The index is always built with these iterator settings, whatever options are
@@ -357,12 +370,17 @@ namespace ZensaVel
                         }
                     }
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    sp.bookInfo.LastIndexedPage = startPageIndex;
-                    // The book is left as INDEXING so that initIndexingQ queues it again.
+                    // The page being indexed is not complete, so resume starts at it again. A
+                    // failure before the first page leaves the resume point as it was.
+                    if (startPageIndex != -1)
+                        sp.bookInfo.LastIndexedPage = startPageIndex - 1;
+                    // The book is left as INDEXING so that initIndexingQ queues it again, and the
+                    // next queued book is started.
                     sp.bookInfo.BookStatus = LoadingStates.INDEXING;
-                    throw ex;
+                    _context.Post(indexNextInQ, true);
+                    return;
                 }
                 finally
                 {
@@ -373,8 +391,8 @@ namespace ZensaVel
                     oDoc = null;
                 }
                 // A book only becomes INDEXED when it was neither stopped nor marked for deletion.
-                // Otherwise it stays INDEXING for a later resume. Only this path and the early
-                // returns above start the next queued book.
+                // Otherwise it stays INDEXING for a later resume. Only this path, a failure and the
+                // early returns above start the next queued book.
                 if (!sp.bookInfo.BS_markedForDeletion && !terminateThread)
                 {
                     sp.bookInfo.BookStatus = LoadingStates.INDEXED;
@@ -398,16 +416,21 @@ namespace ZensaVel
                         // Only filtered words of 3 to 30 characters are stored.
                         if (text.Length <= 30 && text.Length >= 3)
                         {
-                            nTotalWords++;
-                            int wordIndex = findWord(text);
-                            if (wordIndex == -1)
+                            // The index connection is used by one thread at a time, here one
+                            // word at a time, so a search waits for no more than one word.
+                            lock (connection)
                             {
-                                nUniqueWords++;
-                                wordIndex = insertUniqueWord(text);
+                                nTotalWords++;
+                                int wordIndex = findWord(text);
+                                if (wordIndex == -1)
+                                {
+                                    nUniqueWords++;
+                                    wordIndex = insertUniqueWord(text);
+                                }
+                                // The block number is always stored as 0, and last_word records
+                                // whether the word ends its line.
+                                insertWordId(wordIndex, doc.ID, wordIterator.CurrentPageIndexB1,0, wordIterator.CurrentLineIndex, wordIterator.CurrentWordIndex, wordIterator.IsCurWordLastWord);
                             }
-                            // The block number is always stored as 0, and last_word records
-                            // whether the word ends its line.
-                            insertWordId(wordIndex, doc.ID, wordIterator.CurrentPageIndexB1,0, wordIterator.CurrentLineIndex, wordIterator.CurrentWordIndex, wordIterator.IsCurWordLastWord);
                         }
                     }
 
@@ -425,23 +448,29 @@ namespace ZensaVel
         /// </summary>
         public void deleteBook(BookInfo book)
         {
-            string commandString = "delete from book_name where bookindex=" + book.ID + ";";
-            SQLiteCommand command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+            lock (connection)
+            {
+                string commandString = "delete from book_name where bookindex=" + book.ID + ";";
+                SQLiteCommand command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
 
-            commandString = "delete from words_pos where book_index=" + book.ID + ";";
-            command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+                commandString = "delete from words_pos where book_index=" + book.ID + ";";
+                command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
+            }
 
         }
         public void moveBook(BookInfo book, BooksGroupInfo toGroup)
         {
-            string commandString = "update book_name set stage="+toGroup.ID+" where bookindex=" + book.ID;
-            SQLiteCommand command = new SQLiteCommand(commandString, connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+            lock (connection)
+            {
+                string commandString = "update book_name set stage="+toGroup.ID+" where bookindex=" + book.ID;
+                SQLiteCommand command = new SQLiteCommand(commandString, connection);
+                command.ExecuteNonQuery();
+                command.Dispose();
+            }
 
         }
         //==========================================================================================================
@@ -457,6 +486,8 @@ namespace ZensaVel
                 SQLiteDataReader SQLReader = command.ExecuteReader();
                 if (!SQLReader.Read())
                 {
+                    SQLReader.Close();
+                    command.Dispose();
                     // -1 means the word is not yet in the words table.
                     return -1;
                 }
@@ -560,23 +591,33 @@ namespace ZensaVel
                 if (words[i].Length > 0) wordsList.Add(words[i]);
             }
             words = wordsList.ToArray();
-            // One word is looked up directly. Several words need either all of them on the same
-            // page, or, with ConsecutiveWords, the same words as an unbroken phrase.
-            if (words.Length == 1)
+            // Text of separators alone holds no word, so nothing matches.
+            if (words.Length == 0)
             {
-                return searchForSingleWord(words[0], findOptions, searchRange);
+                return new Hashtable();
             }
-            else
+            // The index connection is used by one thread at a time, so indexing waits while
+            // the search runs.
+            lock (connection)
             {
-                if(findOptions["ConsecutiveWords"].Equals(true.ToString()))
+                // One word is looked up directly. Several words need either all of them on the
+                // same page, or, with ConsecutiveWords, the same words as an unbroken phrase.
+                if (words.Length == 1)
                 {
-                    return searchForMultiConsecutiveWords(words, findOptions, searchRange);
+                    return searchForSingleWord(words[0], findOptions, searchRange);
                 }
                 else
                 {
-                    return searchForMultiWords(words, findOptions, searchRange);
-                }
+                    if(findOptions["ConsecutiveWords"].Equals(true.ToString()))
+                    {
+                        return searchForMultiConsecutiveWords(words, findOptions, searchRange);
+                    }
+                    else
+                    {
+                        return searchForMultiWords(words, findOptions, searchRange);
+                    }
                 
+                }
             }
         }
         /// <summary>
