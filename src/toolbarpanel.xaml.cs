@@ -61,8 +61,10 @@ namespace ZensaVel
                 {
                     _theMainWindow.LibMan.CurrentLib.AddBooksThread.CancelAsync();
                     // The worker's end is reported on this thread, so this thread does not wait for
-                    // it: the close is done again once the worker has ended.
-                    _theMainWindow.LibMan.CurrentLib.AddBooksThread.RunWorkerCompleted += delegate { CloseBtn_Click(sender, e); };
+                    // it: the close is done again once the worker has ended, once however often
+                    // Close was pressed meanwhile.
+                    _theMainWindow.LibMan.CurrentLib.AddBooksThread.RunWorkerCompleted -= AddBooksThread_RunWorkerCompleted;
+                    _theMainWindow.LibMan.CurrentLib.AddBooksThread.RunWorkerCompleted += AddBooksThread_RunWorkerCompleted;
                     return;
                 }
             }
@@ -71,6 +73,11 @@ namespace ZensaVel
             // a while.
             this._theMainWindow.Visibility = System.Windows.Visibility.Collapsed;
             this._theMainWindow.Close();
+        }
+
+        private void AddBooksThread_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+            CloseBtn_Click(sender, null);
         }
 
         private void CollaborateBtn_Click(object sender, RoutedEventArgs e)
