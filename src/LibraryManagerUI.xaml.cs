@@ -339,6 +339,9 @@ namespace ZensaVel
 
         private void TheTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A selection change of a list inside a group's tab, such as the Move-to box, bubbles
+            // up here and is no change of tab.
+            if (e.Source != TheTabControl) return;
             // The last tab is always the "(+) Add" tab, which has no group behind it. Selecting it
             // must not touch CurrentGroup or LastGroupIndex, because Groups has one entry fewer
             // than the tab items.
