@@ -786,7 +786,7 @@ namespace ZensaVel
 
         /// <summary>
         /// Line and word numbers in wordsList are 1-based. An entry that does not exist on the page
-        /// makes getWordAt return null.
+        /// makes getWordAt return null, and it gets no rectangle.
         /// </summary>
         public override FindResult fillFindResults(int pgNo, List<DBWordSearchResult> wordsList)
         {
@@ -808,6 +808,10 @@ namespace ZensaVel
             foreach (DBWordSearchResult res in wordsList)
             {
                 curPdfWord = pdfWordIterator.getWordAt(res.lineNo, res.wordNo);
+                if (curPdfWord == null)
+                {
+                    continue;
+                }
 
                 curPdfRect = curPdfWord.GetBBox();
 

@@ -212,7 +212,9 @@ namespace ZensaVel
 
             foreach (DBWordSearchResult res in wordsList)
             {
-                sdfWordIter.getWordAt (res.lineNo, res.wordNo);
+                // A line or word that is not on the page gets no rectangle.
+                if (sdfWordIter.getWordAt (res.lineNo, res.wordNo) == null)
+                    continue;
 
                 findRectPixel = new Rect ();
 	            // last word was found so find it's coords and push a rect for it onto the page's search rect list
