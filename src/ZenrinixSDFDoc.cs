@@ -103,10 +103,12 @@ namespace ZensaVel
                 }
                 else if (!bNext)
                 {
-                    // When going backward, this steps back over the words of the previous match so
-                    // the same hit is not returned again.
-                    for (int i = 0; i < findStrings.Length; i++)
-                        wordString = _sdfWordIterator.getPreviousWord();
+                    // When going backward, the iterator, left on the last word of the previous
+                    // match, steps back to its first word, past the space that ends each line, so
+                    // the next step tests the word before the match and the same hit is not
+                    // returned again.
+                    for (int i = 1; i < findStrings.Length; i++)
+                        while ((wordString = _sdfWordIterator.getPreviousWord()) == " ");
                 }             
 
                 while ((wordString = bNext ? _sdfWordIterator.getNextWord() : _sdfWordIterator.getPreviousWord()) != null)
@@ -128,11 +130,11 @@ namespace ZensaVel
                                 if (retFindResult.rects != null)
                                     retFindResult.rects.Clear ();
                                 // When going backward, this undoes the words consumed by the
-                                // partial match so the scan resumes one word before where the
-                                // phrase started.
+                                // partial match, and the line-end spaces skipped among them, so
+                                // the scan resumes one word before where the phrase started.
                                 if (!bNext)
                                     for (int j = 0; j < i; j++)
-                                        wordString = _sdfWordIterator.getPreviousWord ();
+                                        while ((wordString = _sdfWordIterator.getPreviousWord ()) == " ");
                                 break;
                             }
                         }
