@@ -36,7 +36,7 @@ namespace ZensaVel
         private System.Windows.Controls.Image britannicaIcon;
         private ZensaVel.Britannica.BrSearchResultsDlg brSearchDlg;
 
-        private object _pageImageLock, _zenrinixDockLock;
+        private object _pageImageLock, _zenrinixDocLock;
         private BitmapSource _antiAliasedBmpSource = null;
         private System.Threading.Timer drawAntiAliasedImageTimer = null;
                     
@@ -73,7 +73,7 @@ namespace ZensaVel
             this.TheInkCanvas.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(theInkCanvas_MouseDown);
             this.TheInkCanvas.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(theInkCanvas_MouseUp);
             this.TheInkCanvas.PreviewMouseMove += new MouseEventHandler(theInkCanves_MouseMove); 
-            _zenrinixDockLock = new object();
+            _zenrinixDocLock = new object();
             
             ResourceDictionary res;
             try
@@ -184,7 +184,7 @@ namespace ZensaVel
             this.CancelWorkers();
            _antiAliasedBmpSource = null;
             // Under the lock the workers draw with, so none draws while the document is disposed.
-            lock (_zenrinixDockLock)
+            lock (_zenrinixDocLock)
             {
                 base.closeDoc();
             }
@@ -295,7 +295,7 @@ namespace ZensaVel
             this.CancelWorkers();
                 if (_zenrinixDoc != null)
                 {
-                    lock (_zenrinixDockLock)
+                    lock (_zenrinixDocLock)
                     {
                     this.saveCurrentPageState();
                     this._zenrinixDoc.Dispose();
@@ -389,7 +389,7 @@ namespace ZensaVel
             BitmapSource bmpSrc;
             // The document is replaced and disposed under this lock after the workers are
             // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDockLock)
+            lock (_zenrinixDocLock)
             {
                 if (worker.CancellationPending || this.zenrinixDoc == null)
                 {
@@ -436,7 +436,7 @@ namespace ZensaVel
             BitmapSource bmpSrc;
             // The document is replaced and disposed under this lock after the workers are
             // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDockLock)
+            lock (_zenrinixDocLock)
             {
                 if (worker.CancellationPending || this.zenrinixDoc == null)
                 {
@@ -501,7 +501,7 @@ namespace ZensaVel
             BitmapSource bmpSrc;
             // The document is replaced and disposed under this lock after the workers are
             // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDockLock)
+            lock (_zenrinixDocLock)
             {
                 if (worker.CancellationPending || this.zenrinixDoc == null)
                 {
@@ -659,7 +659,7 @@ namespace ZensaVel
         {
             try
             {
-                lock (_zenrinixDockLock)
+                lock (_zenrinixDocLock)
                 {
                     this.zenrinixDoc.updatePage(this);
                 }
@@ -1645,7 +1645,7 @@ namespace ZensaVel
         {
             try
             {
-                lock (_zenrinixDockLock)
+                lock (_zenrinixDocLock)
                 {
                     return this.zenrinixDoc.fillFindResults(pgNo, wordsList);
                 }
