@@ -136,7 +136,7 @@ namespace ZensaVel
         // Change the movie volume.
         private void AudioSlider_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            _mediaPlayer.Volume = (double)VolumeSlider.Value;
+            _mediaPlayer.Volume = VolumeSlider.Value;
         }
 
         private void TimeChanged(object sender, EventArgs e)

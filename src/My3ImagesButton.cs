@@ -51,7 +51,7 @@ namespace ZensaVel
 
         private void OnMouseEnter(object sender, MouseEventArgs e)
         {
-            _theImage.Source = (ImageSource)_imageF;
+            _theImage.Source = _imageF;
         }
 
         private void OnMouseLeave(object sender, MouseEventArgs e)

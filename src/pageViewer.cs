@@ -396,7 +396,7 @@ namespace ZensaVel
                     e.Cancel = true;
                     return;
                 }
-                bmpSrc = zenrinixDoc.getPageImage(pageNo, (int) (this.WidthInPix / 2), (int) (this.HeightInPix / 2), true);
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true);
             }
             if (bmpSrc == null)
             {
@@ -508,7 +508,7 @@ namespace ZensaVel
                     e.Cancel = true;
                     return;
                 }
-                bmpSrc = zenrinixDoc.getPageImage(pageNo, (int)(this.WidthInPix / 2), (int)(this.HeightInPix / 2), true);
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true);
             }
             if (bmpSrc == null)
             {
