@@ -109,7 +109,7 @@ namespace ZensaVel
             this.CurrentStatus = Status.IDLE;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void LibraryBtn_Click(object sender, RoutedEventArgs e)
         {
             // The library-mode dialog is opened before this one closes.
             mainWindow.showFindDlgLibMode();

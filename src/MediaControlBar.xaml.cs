@@ -134,7 +134,7 @@ namespace ZensaVel
         }
 
         // Change the movie volume.
-        private void AudioSlider_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
+        private void VolumeSlider_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
             _mediaPlayer.Volume = VolumeSlider.Value;
         }

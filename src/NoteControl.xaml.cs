@@ -429,7 +429,7 @@ namespace ZensaVel
         }
 
         
-        private void theTextBox_mouseLeftButtonDown(Object sender, MouseEventArgs e)
+        private void theTextBox_PreviewMouseDown(Object sender, MouseEventArgs e)
         {
         }
 
