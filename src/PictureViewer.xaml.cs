@@ -12,7 +12,7 @@ namespace ZensaVel
         public PictureViewer(Window ownerWindow, ContentControl containerControl, BitmapImage bmp)
         {
             InitializeComponent();
-            Point PointToScreen = containerControl.PointToScreen(new Point(0, 0));
+            Point containerTopLeft = containerControl.PointToScreen(new Point(0, 0));
             theImage.Source = bmp;
             Owner = ownerWindow;
 
@@ -42,8 +42,8 @@ namespace ZensaVel
                 Width = bmp.PixelWidth;
                 Height = bmp.PixelHeight + stripe;
             }
-            Left = PointToScreen.X + (int)(containerControl.RenderSize.Width - Width) / 2;
-            Top = PointToScreen.Y + (int)(containerControl.RenderSize.Height - Height) / 2;
+            Left = containerTopLeft.X + (int)(containerControl.RenderSize.Width - Width) / 2;
+            Top = containerTopLeft.Y + (int)(containerControl.RenderSize.Height - Height) / 2;
         }
     }
 }

@@ -1163,14 +1163,14 @@ namespace ZensaVel
                 else if (this.CurrentNote == null) 
                 {
                     Point scrollMoveP = e.GetPosition(this.TheScrollViewer);
-                    bool b1 = (this.HeightInPix > (int)this.TheScrollViewer.RenderSize.Height);
-                    bool b2 = this.hidePolarMenuUponMove(this.polarMenu,
+                    bool bCanScroll = (this.HeightInPix > (int)this.TheScrollViewer.RenderSize.Height);
+                    bool bScroll = this.hidePolarMenuUponMove(this.polarMenu,
                                                         scrollMoveP, this.scrollMouseDownPoint,
-                                                        b1);
-                    b2 &= this.hidePolarMenuUponMove(this.highlightRectPolarMenu,
-                                                     scrollMoveP, this.scrollMouseDownPoint, b1);
+                                                        bCanScroll);
+                    bScroll &= this.hidePolarMenuUponMove(this.highlightRectPolarMenu,
+                                                     scrollMoveP, this.scrollMouseDownPoint, bCanScroll);
 
-                    if (b2 == true)
+                    if (bScroll == true)
                     {
                         double lastVOffset = this.TheScrollViewer.VerticalOffset;
                         double newVOffset = lastVOffset - (e.GetPosition(this.TheScrollViewer).Y - this.scrollMouseDownPoint.Y);
