@@ -78,7 +78,7 @@ namespace ZensaVel
             ResourceDictionary res;
             try
             {
-                this.TheInkCanvas.Gesture += new InkCanvasGestureEventHandler(inkCanvas1_Gesture);
+                this.TheInkCanvas.Gesture += new InkCanvasGestureEventHandler(theInkCanvas_Gesture);
                 this.TheInkCanvas.SetEnabledGestures(new ApplicationGesture[] { ApplicationGesture.ScratchOut });
             }
             catch (Exception ex)
@@ -1344,7 +1344,7 @@ namespace ZensaVel
         {
             this.hidePolarMenu(this.inkCanvasPolarMenu);
         }
-        private void inkCanvas1_Gesture(object sender, InkCanvasGestureEventArgs e)
+        private void theInkCanvas_Gesture(object sender, InkCanvasGestureEventArgs e)
         {                                    
             ReadOnlyCollection<GestureRecognitionResult> gestureResults = e.GetGestureRecognitionResults();
             if (gestureResults[0].RecognitionConfidence == RecognitionConfidence.Strong)
