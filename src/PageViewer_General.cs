@@ -281,11 +281,9 @@ namespace ZensaVel {
     /// page aspect ratio is assumed unchanged.
     /// </summary>
     public int docScaleToScrn(double docV) {
-      int scrnV;
       double imgX = PageImage.Width;
       double imgXToNativeX = imgX / WidthInNativeUnits;
-      scrnV = (int)(docV * imgXToNativeX * 96d / zenrinixDoc.DPI);
-      return scrnV;
+      return (int)(docV * imgXToNativeX * 96d / zenrinixDoc.DPI);
     }
     public int docPosXToScrn(double docV) {
       return docScaleToScrn(docV);
@@ -298,11 +296,9 @@ namespace ZensaVel {
     /// one pixel's worth.
     /// </summary>
     public double scrnScaleToDoc(double scrnV) {
-      double docV;
       double imgX = PageImage.Width;
       double imgXToNativeX = imgX / WidthInNativeUnits;
-      docV = scrnV / imgXToNativeX * zenrinixDoc.DPI/96d;
-      return docV;
+      return scrnV / imgXToNativeX * zenrinixDoc.DPI/96d;
     }
     public double scrnPosXToDoc(double scrnV) {
       return scrnScaleToDoc(scrnV);
