@@ -198,7 +198,6 @@ namespace ZensaVel
         public void updateHighlightedWords(List<Rect> scaledwordRects, Brush brsh)
         {
             LinesContainer.Children.Clear();
-            BrushConverter bc = new BrushConverter();
             foreach (Rect rct in scaledwordRects)
             {
                 Rectangle rctg = new Rectangle();
