@@ -110,18 +110,18 @@ namespace ZensaVel
                     // Opening failed, so the template index bundled as an application resource is
                     // written to the library's index file and opened instead. FileMode.Create
                     // replaces any file already at that path.
-                    string sdfName = libInfo.LibraryPath + libInfo.LibraryName + " index.db";
+                    string indexFilePathAndName = libInfo.LibraryPath + libInfo.LibraryName + " index.db";
                     Uri resourceUri = new Uri("/Resources/Main library index.db", UriKind.RelativeOrAbsolute);
                     System.Windows.Resources.StreamResourceInfo sri = Application.GetResourceStream(resourceUri);
                     Stream stream = sri.Stream;
-                    BinaryReader stx = new BinaryReader(stream);
-                    byte[] BStx = new byte[stream.Length];
-                    stx.Read(BStx, 0, BStx.Length);
-                    stx.Close();
-                    FileStream f = new FileStream(sdfName, FileMode.Create);
-                    BinaryWriter grr = new BinaryWriter(f);
-                    grr.Write(BStx);
-                    grr.Close();
+                    BinaryReader reader = new BinaryReader(stream);
+                    byte[] bytes = new byte[stream.Length];
+                    reader.Read(bytes, 0, bytes.Length);
+                    reader.Close();
+                    FileStream f = new FileStream(indexFilePathAndName, FileMode.Create);
+                    BinaryWriter writer = new BinaryWriter(f);
+                    writer.Write(bytes);
+                    writer.Close();
                     
                     openConnectionSubFunction();
                 }
