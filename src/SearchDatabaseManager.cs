@@ -821,7 +821,7 @@ namespace ZensaVel
             Hashtable dataTable = subMultiWordSearchFunction(words, findOptions, searchRange);
             Hashtable pagesHashTable;
             List<string> workList;
-            List<string> pagesToBeRemovedList = new List<string>();
+            List<string> booksToBeRemovedList = new List<string>();
             // Pages and books to drop are collected first, because a Hashtable cannot be changed
             // while it is being enumerated.
             foreach (string bookName in dataTable.Keys)
@@ -843,10 +843,10 @@ namespace ZensaVel
 
                 if (pagesHashTable.Count == 0)
                 {
-                    pagesToBeRemovedList.Add(bookName);
+                    booksToBeRemovedList.Add(bookName);
                 }
             }
-            foreach (string bookName in pagesToBeRemovedList)
+            foreach (string bookName in booksToBeRemovedList)
             {
                 dataTable.Remove(bookName);
             }
@@ -860,7 +860,7 @@ namespace ZensaVel
             Hashtable dataTable = subMultiWordSearchFunction(words, findOptions, searchRange);
             Hashtable pagesHashTable;
             List<string> workList;
-            List<string> pagesToBeRemovedList = new List<string>();
+            List<string> booksToBeRemovedList = new List<string>();
 
             List<DBWordSearchResult> workListWords1;
             List<DBWordSearchResult> workListWords2;
@@ -954,10 +954,10 @@ namespace ZensaVel
 
                 if (pagesHashTable.Count == 0)
                 {
-                    pagesToBeRemovedList.Add(bookName);
+                    booksToBeRemovedList.Add(bookName);
                 }
             }
-            foreach (string bookName in pagesToBeRemovedList)
+            foreach (string bookName in booksToBeRemovedList)
             {
                 dataTable.Remove(bookName);
             }
