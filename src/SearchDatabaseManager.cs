@@ -747,7 +747,7 @@ namespace ZensaVel
             // 0x02, word 2 sets 0x04, and so on. With three words, a page holding all of them has
             // flags 7, which is 2^3 - 1. Because the flags are a long, this works for at most 63
             // words.
-            long previousFlag = 0x02;
+            long wordFlag = 0x02;
             for (int i = 1; i < words.Length; i++)
             {
                 ids = getWordIDsForWord(words[i],findOptions,searchRange);
@@ -796,7 +796,7 @@ namespace ZensaVel
                         pageSearchResult = (PageSearchResult)pagesHashTable[SQLReader.GetString(pageOrd)];
                         if (pageSearchResult != null)
                         {
-                            pageSearchResult.foundWordFlags = pageSearchResult.foundWordFlags | previousFlag;
+                            pageSearchResult.foundWordFlags = pageSearchResult.foundWordFlags | wordFlag;
                             wordSearchResult = new DBWordSearchResult();
                             wordSearchResult.blockNo = int.Parse(SQLReader.GetString(blockOrd));
                             wordSearchResult.lineNo = int.Parse(SQLReader.GetString(lineOrd));
@@ -811,7 +811,7 @@ namespace ZensaVel
                 }
                 SQLReader.Close();
                 command.Dispose();
-                previousFlag = previousFlag * 2;
+                wordFlag = wordFlag * 2;
             }
             return dataTable;
         }
