@@ -240,10 +240,10 @@ namespace ZensaVel {
 
         private void FindTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string Zero;
-            Zero = ((TextBox)sender).Text; 
-            Zero = Zero.Trim();
-            findOptions["findString"] = Zero;
+            string text;
+            text = ((TextBox)sender).Text; 
+            text = text.Trim();
+            findOptions["findString"] = text;
         }
         public void OpenDocCompleted() {
             // The handler unsubscribes first, so it runs once per navigation.
