@@ -123,7 +123,7 @@ namespace ZensaVel {
                     foreach (string pageNumber in pageResults.Keys)
                     {
                         TreeViewItem pageTreeViewItem = new TreeViewItem();
-                        pageTreeViewItem.MouseDoubleClick += new MouseButtonEventHandler(this.MouseDoubleClick);
+                        pageTreeViewItem.MouseDoubleClick += new MouseButtonEventHandler(this.PageTreeViewItem_MouseDoubleClick);
                         // The "Page " prefix is five characters long; the Substring(5) below
                         // relies on it, e.g. "Page 12" gives 12.
                         pageTreeViewItem.Header = "Page " + pageNumber;
@@ -223,7 +223,7 @@ namespace ZensaVel {
             }
         }
 
-        void MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        void PageTreeViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Reuses the Go to logic, which reads the selected item and not the arguments.
             GotoBtn_Click(null,null);
