@@ -285,11 +285,11 @@ namespace ZensaVel
                 
             }
 
-            string test;
-            test = App.mainTextResourceDictionary["DeleteBook"] as string;
+            string question;
+            question = App.mainTextResourceDictionary["DeleteBook"] as string;
 
 
-            MessageDlgBox dlg = new MessageDlgBox(MessageDlgBox.DialogType.YesNoDlg, null,  test);
+            MessageDlgBox dlg = new MessageDlgBox(MessageDlgBox.DialogType.YesNoDlg, null,  question);
 
             dlg.ShowDialog();
 
