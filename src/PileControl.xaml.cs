@@ -172,7 +172,7 @@ namespace ZensaVel
                             }
                         }
                     }
-                    catch (Exception ex3)
+                    catch (Exception)
                     {
                         string resultMessage = App.mainTextResourceDictionary["FailMoveCopy"] as string + "\n" + originalFileName + "\n" +
                                                App.mainTextResourceDictionary["fileNotAdded"];
