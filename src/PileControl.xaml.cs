@@ -320,7 +320,7 @@ namespace ZensaVel
                 // the cursor is not restored.
                 Cursor temp = this.Cursor;
                 this.Cursor = Cursors.Wait;
-                _currentLibrary.removeBook(_currentGroup, (BookInfo)book);
+                _currentLibrary.removeBook(_currentGroup, book);
                 this.Cursor = temp;
             }
             // Removed books leave the list only after this refresh, since the list shows the
