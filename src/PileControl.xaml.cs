@@ -83,7 +83,6 @@ namespace ZensaVel
             // worker is only started when it is not already busy.
             Queue<BookInfo> q = (Queue<BookInfo>)e.Argument;
 
-            string libraryPath = _currentLibrary.LibraryPath;
             while (q.Count > 0 && !worker.CancellationPending)
             {
                 // The UI thread adds to the queue while this loop takes from it.
@@ -567,7 +566,6 @@ namespace ZensaVel
         /// <param name="selectedFiles">thr list of files to add</param>
         private void startAddingBooks(string[] selectedFiles)
         {
-            string libraryPath = _currentLibrary.LibraryPath;
             
             // delay showing the thumbnails for fast loading
             foreach (string fileName in selectedFiles)
