@@ -616,9 +616,9 @@ namespace ZensaVel
                 // save position in the current group's last read book index
                 this._currentGroup.LastReadBookIndex = this.BooksList.SelectedIndex;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                MessageBox.Show(e1.Message);
+                MessageBox.Show(ex.Message);
             }
 
 
