@@ -256,7 +256,7 @@ namespace ZensaVel
             // Default name is the text resource plus the current item count, for example "New
             // Group" + 4 when three groups and the Add tab exist. This is not guaranteed to be
             // unique after deletions.
-            g.GroupName = ((String)(mainTextRD["NewGrp"] as string)) + TheTabControl.Items.Count;
+            g.GroupName = (mainTextRD["NewGrp"] as string) + TheTabControl.Items.Count;
             // "BeforeLast" inserts the new tab ahead of the "(+) Add" tab. Without it the tab is
             // appended.
             bool bBeforeLast = (e.Parameter != null) && (e.Parameter.Equals("BeforeLast")) == true;
