@@ -281,7 +281,7 @@ namespace ZensaVel
         /// and a PileControl showing the group's books. Both the TabItem and the header carry the
         /// group in Tag, which the drag and drop handlers read back.
         /// </summary>
-        private TabItem AddGroup(BooksGroupInfo group, bool bFeforeLast)
+        private TabItem AddGroup(BooksGroupInfo group, bool bBeforeLast)
         {
             TabItem tbl = new TabItem();
             tbl.Tag = group;
@@ -305,7 +305,7 @@ namespace ZensaVel
             tbl.Header = txt;
 
              
-            if (bFeforeLast == false)
+            if (bBeforeLast == false)
             {
                 TheTabControl.Items.Add(tbl);
             }
