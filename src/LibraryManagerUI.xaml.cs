@@ -690,15 +690,15 @@ namespace ZensaVel
         {
             if (Mouse.LeftButton != MouseButtonState.Pressed) return;
             Point initPos = (Point)obj;
-            Point panelTimedOutTime = Mouse.GetPosition(Application.Current.MainWindow);
+            Point mousePosAtTimeout = Mouse.GetPosition(Application.Current.MainWindow);
             
             // The polar menu opens only if the pointer has not moved at all since the press. Any
             // movement, even one pixel, makes this a drag instead. A released button already
             // returned above.
-            if (Math.Abs(initPos.X - panelTimedOutTime.X) + Math.Abs(initPos.Y - panelTimedOutTime.Y) == 0)
+            if (Math.Abs(initPos.X - mousePosAtTimeout.X) + Math.Abs(initPos.Y - mousePosAtTimeout.Y) == 0)
             {
-                double panelLeftX = panelTimedOutTime.X - this.groupsPolarMenu.Width/2;
-                double panelTopY = panelTimedOutTime.Y - this.groupsPolarMenu.Height/2;
+                double panelLeftX = mousePosAtTimeout.X - this.groupsPolarMenu.Width/2;
+                double panelTopY = mousePosAtTimeout.Y - this.groupsPolarMenu.Height/2;
                 Canvas.SetLeft(this.groupsPolarMenu, panelLeftX);
                 Canvas.SetTop(this.groupsPolarMenu, panelTopY);
                 if (this.groupsPolarMenu.IsVisible == false)
