@@ -777,12 +777,12 @@ namespace ZensaVel
                 temp.Background = Brushes.Transparent;
                 e.Handled = true;
                 bAddGroupEvent = false;
-                Point mousePos2 = e.GetPosition(Application.Current.MainWindow);
+                Point mousePos = e.GetPosition(Application.Current.MainWindow);
                 Point movedTabHandleOrigPoint = tabHandle.TranslatePoint(new Point(0, 0), Application.Current.MainWindow);
-                if (movedTabHandleOrigPoint.X <= mousePos2.X &&
-                    movedTabHandleOrigPoint.X + tabHandle.RenderSize.Width >= mousePos2.X &&
-                    movedTabHandleOrigPoint.Y <= mousePos2.Y &&
-                    movedTabHandleOrigPoint.Y + tabHandle.RenderSize.Height >= mousePos2.Y)
+                if (movedTabHandleOrigPoint.X <= mousePos.X &&
+                    movedTabHandleOrigPoint.X + tabHandle.RenderSize.Width >= mousePos.X &&
+                    movedTabHandleOrigPoint.Y <= mousePos.Y &&
+                    movedTabHandleOrigPoint.Y + tabHandle.RenderSize.Height >= mousePos.Y)
                 {
                     MainWindow.AddGroupCommand.Execute("BeforeLast", sender as IInputElement);
                 }
