@@ -136,8 +136,7 @@ namespace ZensaVel
         //finds a string with teh specific parameters
         public Hashtable find(String text, Dictionary<string, string> findOptions, int searchRange)
         {
-            Hashtable result = dbMan.find(text, findOptions, searchRange);
-            return result;
+            return dbMan.find(text, findOptions, searchRange);
         }
 
 
