@@ -43,11 +43,11 @@ namespace ZensaVel
         private List<BooksGroupInfo> _groups;
 
         
-         public  LibraryInfo(String ln)
+         public  LibraryInfo(String libraryName)
         {
             _groups = new List<BooksGroupInfo>();
             _booksToBeDeleted = new Queue<BookInfo>();
-            _libraryName = ln;
+            _libraryName = libraryName;
             _selectedBook = null;
             _currentGroup = null;
             dbMan = null;
