@@ -65,8 +65,7 @@ namespace ZensaVel
 			_nPages = od.NPages;
 			// Page one is rendered at the large width, so the cached png holds the large
 			// thumbnail.
-			ImageSource _thumbnailTemp = od.getPageImage(1, (int)LARGE_THUMBNAIL_WIDTH, -1, false);
-			_thumbnail = _thumbnailTemp;
+			_thumbnail = od.getPageImage(1, (int)LARGE_THUMBNAIL_WIDTH, -1, false);
 			_id = od.ID;
 		}
 
