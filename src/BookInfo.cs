@@ -237,7 +237,7 @@ namespace ZensaVel
 		/// <summary>
 		/// Two inches per thousand pages: 500 pages gives 1.0 inch.
 		/// </summary>
-		public double ThicknessInInches { get { return ((double)_nPages) / 1000.0 * 2.0; } }
+		public double ThicknessInInches { get { return _nPages / 1000.0 * 2.0; } }
 
 		public double Scale
 		{
@@ -248,12 +248,12 @@ namespace ZensaVel
 		/// <summary>
 		/// With the default scale of 5, 1.0 inch gives 1.0 * 5 * 4 = 20 pixels.
 		/// </summary>
-		public double ThicknessInPixles { get { return ((double)ThicknessInInches) * Scale * 4; } }
+		public double ThicknessInPixles { get { return ThicknessInInches * Scale * 4; } }
 
 		/// <summary>
 		/// With the defaults, 11 inches * 5 gives 55 pixels.
 		/// </summary>
-		public double PageHeightInPixles { get { return ((double)PageHeightInInches) * (double)Scale; } }
+		public double PageHeightInPixles { get { return PageHeightInInches * Scale; } }
 
 		public double PageHeightInInches { get { return _pageHeightInInches; } }
 
