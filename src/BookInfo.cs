@@ -265,9 +265,9 @@ namespace ZensaVel
 
 			// An empty group makes max() return NULL, GetInt32 then throws, and posIndex stays 0.
 			// Otherwise the book goes one past the highest position.
-			SQLiteCommand cmd2 = new SQLiteCommand("select max(positionIndex) as posIndex from books where groupID=@groupID;", connection);
-			cmd2.Parameters.AddWithValue("@groupID", ParentGroup.ID.ToString());
-			SQLiteDataReader reader = cmd2.ExecuteReader();
+			SQLiteCommand positionCommand = new SQLiteCommand("select max(positionIndex) as posIndex from books where groupID=@groupID;", connection);
+			positionCommand.Parameters.AddWithValue("@groupID", ParentGroup.ID.ToString());
+			SQLiteDataReader reader = positionCommand.ExecuteReader();
 			try{
 				if(reader.Read()){
 					posIndex = reader.GetInt32(reader.GetOrdinal("posIndex")) + 1;
@@ -276,7 +276,7 @@ namespace ZensaVel
 				// no existing entry, no problem, just don't do anything
 			}
 			reader.Close();
-			cmd2.Dispose();
+			positionCommand.Dispose();
 
 			string strToSave = _filePathAndName;
 			// Paths under My Documents\ZensaVel are stored relative to My Documents, as read adds
