@@ -34,8 +34,7 @@ namespace ZensaVel
                 {
                     // If the process started earlier is still alive it is reused and no second
                     // instance is launched.
-                    bool rs = isServiceRunning(processID);
-                    if (rs)
+                    if (isServiceRunning(processID))
                         return true;
                     if (!File.Exists(OPEN_OFFICE_PATH + "soffice.exe"))
                         return false;
