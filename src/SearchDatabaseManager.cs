@@ -722,8 +722,8 @@ namespace ZensaVel
                 wordSearchResult.lineNo = int.Parse(SQLReader.GetString(lineOrd));
                 wordSearchResult.wordNo = int.Parse(SQLReader.GetString(wordOrd));
                 wordSearchResult.lastWord = (SQLReader.GetChar(lastWordOrd) == 0) ? false : true;
-                // tmpWordIndex is the position of the matching word in the search text, here 0.
-                wordSearchResult.tmpWordIndex = 0;
+                // searchWordIndex is the position of the matching word in the search text, here 0.
+                wordSearchResult.searchWordIndex = 0;
                 wordSearchResult.nextLinked = false;
                 wordSearchResult.prevLinked = false;
                 pageSearchResult.wordsList.Add(wordSearchResult);
@@ -802,7 +802,7 @@ namespace ZensaVel
                             wordSearchResult.lineNo = int.Parse(SQLReader.GetString(lineOrd));
                             wordSearchResult.wordNo = int.Parse(SQLReader.GetString(wordOrd));
                             wordSearchResult.lastWord = (SQLReader.GetChar(lastWordOrd) == 0) ? false : true;
-                            wordSearchResult.tmpWordIndex = i;
+                            wordSearchResult.searchWordIndex = i;
                             wordSearchResult.nextLinked = false;
                             wordSearchResult.prevLinked = false;
                             pageSearchResult.wordsList.Add(wordSearchResult);
@@ -896,10 +896,10 @@ namespace ZensaVel
                         // and, after the first position, also to one at the previous position.
                         for (int wordNo = 0; wordNo < words.Length - 1; wordNo++)
                         {
-                            int firstTmpWordIndex = wordNo;
-                            int secondTmpWordIndex = firstTmpWordIndex + 1;
-                            workListWords1 = getResultsForIndex(pageRes, firstTmpWordIndex);
-                            workListWords2 = getResultsForIndex(pageRes, secondTmpWordIndex);
+                            int firstSearchWordIndex = wordNo;
+                            int secondSearchWordIndex = firstSearchWordIndex + 1;
+                            workListWords1 = getResultsForIndex(pageRes, firstSearchWordIndex);
+                            workListWords2 = getResultsForIndex(pageRes, secondSearchWordIndex);
                             for (int i = 0; i < workListWords1.Count; i++)
                             {
                                 wordSR1 = workListWords1[i];
@@ -966,12 +966,12 @@ namespace ZensaVel
         /// <summary>
         /// Returns the hits on a page for one position in the search text.
         /// </summary>
-        private List<DBWordSearchResult> getResultsForIndex(PageSearchResult pageResults, int tmpWordIndex)
+        private List<DBWordSearchResult> getResultsForIndex(PageSearchResult pageResults, int searchWordIndex)
         {
             List<DBWordSearchResult> returnVal = new List<DBWordSearchResult>();
             foreach (DBWordSearchResult wordRes in pageResults.wordsList)
             {
-                if (wordRes.tmpWordIndex == tmpWordIndex)
+                if (wordRes.searchWordIndex == searchWordIndex)
                 {
                     returnVal.Add(wordRes);
                 }
@@ -996,7 +996,7 @@ namespace ZensaVel
         public int blockNo;
         public int lineNo;
         public int wordNo;
-        public int tmpWordIndex;
+        public int searchWordIndex;
         public bool lastWord;
         public bool nextLinked;
         public bool prevLinked;
