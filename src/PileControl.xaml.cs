@@ -259,8 +259,6 @@ namespace ZensaVel
         /// </summary>
 		void DeleteBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            ResourceDictionary resDictionary = System.Windows.Application.Current.Resources;
-            Style myTheme = (Style)resDictionary["ZenrinixTheme"];
 
             if (this.BooksList.SelectedIndex == -1)
                 return;
