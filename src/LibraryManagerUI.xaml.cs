@@ -86,7 +86,7 @@ namespace ZensaVel
             }
             // The "(+) Add" tab is appended after all group tabs and must stay last. Move,
             // add-before-last and selection logic all rely on that position.
-            TabItem tblBooks = new TabItem();
+            TabItem addGroupTab = new TabItem();
             Label lbl = new Label();
             
             lbl.Content = "(+) Add";
@@ -99,9 +99,9 @@ namespace ZensaVel
             }
 
             lbl.LayoutTransform = transform90DegreesCW;
-            tblBooks.Header = lbl;
+            addGroupTab.Header = lbl;
 
-            TheTabControl.Items.Add(tblBooks);
+            TheTabControl.Items.Add(addGroupTab);
             // LastGroupIndex of -1 means no group was remembered, so the first group is used.
             if (_currentLibrary.LastGroupIndex != -1)
             {
