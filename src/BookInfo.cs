@@ -65,8 +65,7 @@ namespace ZensaVel
 			_nPages = od.NPages;
 			// Page one is rendered at the large width, so the cached png holds the large
 			// thumbnail.
-			ImageSource _thumbnailTemp = od.getPageImage(1, (int)LARGE_THUMBNAIL_WIDTH, -1, false);
-			_thumbnail = _thumbnailTemp;
+			_thumbnail = od.getPageImage(1, (int)LARGE_THUMBNAIL_WIDTH, -1, false);
 			_id = od.ID;
 		}
 
@@ -238,7 +237,7 @@ namespace ZensaVel
 		/// <summary>
 		/// Two inches per thousand pages: 500 pages gives 1.0 inch.
 		/// </summary>
-		public double ThicknessInInches { get { return ((double)_nPages) / 1000.0 * 2.0; } }
+		public double ThicknessInInches { get { return _nPages / 1000.0 * 2.0; } }
 
 		public double Scale
 		{
@@ -249,12 +248,12 @@ namespace ZensaVel
 		/// <summary>
 		/// With the default scale of 5, 1.0 inch gives 1.0 * 5 * 4 = 20 pixels.
 		/// </summary>
-		public double ThicknessInPixles { get { return ((double)ThicknessInInches) * Scale * 4; } }
+		public double ThicknessInPixles { get { return ThicknessInInches * Scale * 4; } }
 
 		/// <summary>
 		/// With the defaults, 11 inches * 5 gives 55 pixels.
 		/// </summary>
-		public double PageHeightInPixles { get { return ((double)PageHeightInInches) * (double)Scale; } }
+		public double PageHeightInPixles { get { return PageHeightInInches * Scale; } }
 
 		public double PageHeightInInches { get { return _pageHeightInInches; } }
 
@@ -266,9 +265,9 @@ namespace ZensaVel
 
 			// An empty group makes max() return NULL, GetInt32 then throws, and posIndex stays 0.
 			// Otherwise the book goes one past the highest position.
-			SQLiteCommand cmd2 = new SQLiteCommand("select max(positionIndex) as posIndex from books where groupID=@groupID;", connection);
-			cmd2.Parameters.AddWithValue("@groupID", ParentGroup.ID.ToString());
-			SQLiteDataReader reader = cmd2.ExecuteReader();
+			SQLiteCommand positionCommand = new SQLiteCommand("select max(positionIndex) as posIndex from books where groupID=@groupID;", connection);
+			positionCommand.Parameters.AddWithValue("@groupID", ParentGroup.ID.ToString());
+			SQLiteDataReader reader = positionCommand.ExecuteReader();
 			try{
 				if(reader.Read()){
 					posIndex = reader.GetInt32(reader.GetOrdinal("posIndex")) + 1;
@@ -277,7 +276,7 @@ namespace ZensaVel
 				// no existing entry, no problem, just don't do anything
 			}
 			reader.Close();
-			cmd2.Dispose();
+			positionCommand.Dispose();
 
 			string strToSave = _filePathAndName;
 			// Paths under My Documents\ZensaVel are stored relative to My Documents, as read adds

@@ -86,7 +86,7 @@ namespace ZensaVel
             }
             // The "(+) Add" tab is appended after all group tabs and must stay last. Move,
             // add-before-last and selection logic all rely on that position.
-            TabItem tblBooks = new TabItem();
+            TabItem addGroupTab = new TabItem();
             Label lbl = new Label();
             
             lbl.Content = "(+) Add";
@@ -99,9 +99,9 @@ namespace ZensaVel
             }
 
             lbl.LayoutTransform = transform90DegreesCW;
-            tblBooks.Header = lbl;
+            addGroupTab.Header = lbl;
 
-            TheTabControl.Items.Add(tblBooks);
+            TheTabControl.Items.Add(addGroupTab);
             // LastGroupIndex of -1 means no group was remembered, so the first group is used.
             if (_currentLibrary.LastGroupIndex != -1)
             {
@@ -256,7 +256,7 @@ namespace ZensaVel
             // Default name is the text resource plus the current item count, for example "New
             // Group" + 4 when three groups and the Add tab exist. This is not guaranteed to be
             // unique after deletions.
-            g.GroupName = ((String)(mainTextRD["NewGrp"] as string)) + TheTabControl.Items.Count;
+            g.GroupName = (mainTextRD["NewGrp"] as string) + TheTabControl.Items.Count;
             // "BeforeLast" inserts the new tab ahead of the "(+) Add" tab. Without it the tab is
             // appended.
             bool bBeforeLast = (e.Parameter != null) && (e.Parameter.Equals("BeforeLast")) == true;
@@ -281,7 +281,7 @@ namespace ZensaVel
         /// and a PileControl showing the group's books. Both the TabItem and the header carry the
         /// group in Tag, which the drag and drop handlers read back.
         /// </summary>
-        private TabItem AddGroup(BooksGroupInfo group, bool bFeforeLast)
+        private TabItem AddGroup(BooksGroupInfo group, bool bBeforeLast)
         {
             TabItem tbl = new TabItem();
             tbl.Tag = group;
@@ -305,7 +305,7 @@ namespace ZensaVel
             tbl.Header = txt;
 
              
-            if (bFeforeLast == false)
+            if (bBeforeLast == false)
             {
                 TheTabControl.Items.Add(tbl);
             }
@@ -690,15 +690,15 @@ namespace ZensaVel
         {
             if (Mouse.LeftButton != MouseButtonState.Pressed) return;
             Point initPos = (Point)obj;
-            Point panelTimedOutTime = Mouse.GetPosition(Application.Current.MainWindow);
+            Point mousePosAtTimeout = Mouse.GetPosition(Application.Current.MainWindow);
             
             // The polar menu opens only if the pointer has not moved at all since the press. Any
             // movement, even one pixel, makes this a drag instead. A released button already
             // returned above.
-            if (Math.Abs(initPos.X - panelTimedOutTime.X) + Math.Abs(initPos.Y - panelTimedOutTime.Y) == 0)
+            if (Math.Abs(initPos.X - mousePosAtTimeout.X) + Math.Abs(initPos.Y - mousePosAtTimeout.Y) == 0)
             {
-                double panelLeftX = panelTimedOutTime.X - this.groupsPolarMenu.Width/2;
-                double panelTopY = panelTimedOutTime.Y - this.groupsPolarMenu.Height/2;
+                double panelLeftX = mousePosAtTimeout.X - this.groupsPolarMenu.Width/2;
+                double panelTopY = mousePosAtTimeout.Y - this.groupsPolarMenu.Height/2;
                 Canvas.SetLeft(this.groupsPolarMenu, panelLeftX);
                 Canvas.SetTop(this.groupsPolarMenu, panelTopY);
                 if (this.groupsPolarMenu.IsVisible == false)
@@ -777,12 +777,12 @@ namespace ZensaVel
                 temp.Background = Brushes.Transparent;
                 e.Handled = true;
                 bAddGroupEvent = false;
-                Point mousePos2 = e.GetPosition(Application.Current.MainWindow);
+                Point mousePos = e.GetPosition(Application.Current.MainWindow);
                 Point movedTabHandleOrigPoint = tabHandle.TranslatePoint(new Point(0, 0), Application.Current.MainWindow);
-                if (movedTabHandleOrigPoint.X <= mousePos2.X &&
-                    movedTabHandleOrigPoint.X + tabHandle.RenderSize.Width >= mousePos2.X &&
-                    movedTabHandleOrigPoint.Y <= mousePos2.Y &&
-                    movedTabHandleOrigPoint.Y + tabHandle.RenderSize.Height >= mousePos2.Y)
+                if (movedTabHandleOrigPoint.X <= mousePos.X &&
+                    movedTabHandleOrigPoint.X + tabHandle.RenderSize.Width >= mousePos.X &&
+                    movedTabHandleOrigPoint.Y <= mousePos.Y &&
+                    movedTabHandleOrigPoint.Y + tabHandle.RenderSize.Height >= mousePos.Y)
                 {
                     MainWindow.AddGroupCommand.Execute("BeforeLast", sender as IInputElement);
                 }

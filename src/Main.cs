@@ -43,11 +43,11 @@ namespace ZensaVel
         private List<BooksGroupInfo> _groups;
 
         
-         public  LibraryInfo(String ln)
+         public  LibraryInfo(String libraryName)
         {
             _groups = new List<BooksGroupInfo>();
             _booksToBeDeleted = new Queue<BookInfo>();
-            _libraryName = ln;
+            _libraryName = libraryName;
             _selectedBook = null;
             _currentGroup = null;
             dbMan = null;
@@ -136,8 +136,7 @@ namespace ZensaVel
         //finds a string with teh specific parameters
         public Hashtable find(String text, Dictionary<string, string> findOptions, int searchRange)
         {
-            Hashtable result = dbMan.find(text, findOptions, searchRange);
-            return result;
+            return dbMan.find(text, findOptions, searchRange);
         }
 
 

@@ -83,7 +83,6 @@ namespace ZensaVel
             // worker is only started when it is not already busy.
             Queue<BookInfo> q = (Queue<BookInfo>)e.Argument;
 
-            string libraryPath = _currentLibrary.LibraryPath;
             while (q.Count > 0 && !worker.CancellationPending)
             {
                 // The UI thread adds to the queue while this loop takes from it.
@@ -172,7 +171,7 @@ namespace ZensaVel
                             }
                         }
                     }
-                    catch (Exception ex3)
+                    catch (Exception)
                     {
                         string resultMessage = App.mainTextResourceDictionary["FailMoveCopy"] as string + "\n" + originalFileName + "\n" +
                                                App.mainTextResourceDictionary["fileNotAdded"];
@@ -260,8 +259,6 @@ namespace ZensaVel
         /// </summary>
 		void DeleteBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            ResourceDictionary resDictionary = System.Windows.Application.Current.Resources;
-            Style myTheme = (Style)resDictionary["ZenrinixTheme"];
 
             if (this.BooksList.SelectedIndex == -1)
                 return;
@@ -285,11 +282,11 @@ namespace ZensaVel
                 
             }
 
-            string test;
-            test = App.mainTextResourceDictionary["DeleteBook"] as string;
+            string question;
+            question = App.mainTextResourceDictionary["DeleteBook"] as string;
 
 
-            MessageDlgBox dlg = new MessageDlgBox(MessageDlgBox.DialogType.YesNoDlg, null,  test);
+            MessageDlgBox dlg = new MessageDlgBox(MessageDlgBox.DialogType.YesNoDlg, null,  question);
 
             dlg.ShowDialog();
 
@@ -320,7 +317,7 @@ namespace ZensaVel
                 // the cursor is not restored.
                 Cursor temp = this.Cursor;
                 this.Cursor = Cursors.Wait;
-                _currentLibrary.removeBook(_currentGroup, (BookInfo)book);
+                _currentLibrary.removeBook(_currentGroup, book);
                 this.Cursor = temp;
             }
             // Removed books leave the list only after this refresh, since the list shows the
@@ -567,7 +564,6 @@ namespace ZensaVel
         /// <param name="selectedFiles">thr list of files to add</param>
         private void startAddingBooks(string[] selectedFiles)
         {
-            string libraryPath = _currentLibrary.LibraryPath;
             
             // delay showing the thumbnails for fast loading
             foreach (string fileName in selectedFiles)
@@ -618,9 +614,9 @@ namespace ZensaVel
                 // save position in the current group's last read book index
                 this._currentGroup.LastReadBookIndex = this.BooksList.SelectedIndex;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                MessageBox.Show(e1.Message);
+                MessageBox.Show(ex.Message);
             }
 
 

@@ -110,18 +110,18 @@ namespace ZensaVel
                     // Opening failed, so the template index bundled as an application resource is
                     // written to the library's index file and opened instead. FileMode.Create
                     // replaces any file already at that path.
-                    string sdfName = libInfo.LibraryPath + libInfo.LibraryName + " index.db";
+                    string indexFilePathAndName = libInfo.LibraryPath + libInfo.LibraryName + " index.db";
                     Uri resourceUri = new Uri("/Resources/Main library index.db", UriKind.RelativeOrAbsolute);
                     System.Windows.Resources.StreamResourceInfo sri = Application.GetResourceStream(resourceUri);
                     Stream stream = sri.Stream;
-                    BinaryReader stx = new BinaryReader(stream);
-                    byte[] BStx = new byte[stream.Length];
-                    stx.Read(BStx, 0, BStx.Length);
-                    stx.Close();
-                    FileStream f = new FileStream(sdfName, FileMode.Create);
-                    BinaryWriter grr = new BinaryWriter(f);
-                    grr.Write(BStx);
-                    grr.Close();
+                    BinaryReader reader = new BinaryReader(stream);
+                    byte[] bytes = new byte[stream.Length];
+                    reader.Read(bytes, 0, bytes.Length);
+                    reader.Close();
+                    FileStream f = new FileStream(indexFilePathAndName, FileMode.Create);
+                    BinaryWriter writer = new BinaryWriter(f);
+                    writer.Write(bytes);
+                    writer.Close();
                     
                     openConnectionSubFunction();
                 }
@@ -722,8 +722,8 @@ namespace ZensaVel
                 wordSearchResult.lineNo = int.Parse(SQLReader.GetString(lineOrd));
                 wordSearchResult.wordNo = int.Parse(SQLReader.GetString(wordOrd));
                 wordSearchResult.lastWord = (SQLReader.GetChar(lastWordOrd) == 0) ? false : true;
-                // tmpWordIndex is the position of the matching word in the search text, here 0.
-                wordSearchResult.tmpWordIndex = 0;
+                // searchWordIndex is the position of the matching word in the search text, here 0.
+                wordSearchResult.searchWordIndex = 0;
                 wordSearchResult.nextLinked = false;
                 wordSearchResult.prevLinked = false;
                 pageSearchResult.wordsList.Add(wordSearchResult);
@@ -747,7 +747,7 @@ namespace ZensaVel
             // 0x02, word 2 sets 0x04, and so on. With three words, a page holding all of them has
             // flags 7, which is 2^3 - 1. Because the flags are a long, this works for at most 63
             // words.
-            long previousFlag = 0x02;
+            long wordFlag = 0x02;
             for (int i = 1; i < words.Length; i++)
             {
                 ids = getWordIDsForWord(words[i],findOptions,searchRange);
@@ -796,13 +796,13 @@ namespace ZensaVel
                         pageSearchResult = (PageSearchResult)pagesHashTable[SQLReader.GetString(pageOrd)];
                         if (pageSearchResult != null)
                         {
-                            pageSearchResult.foundWordFlags = pageSearchResult.foundWordFlags | previousFlag;
+                            pageSearchResult.foundWordFlags = pageSearchResult.foundWordFlags | wordFlag;
                             wordSearchResult = new DBWordSearchResult();
                             wordSearchResult.blockNo = int.Parse(SQLReader.GetString(blockOrd));
                             wordSearchResult.lineNo = int.Parse(SQLReader.GetString(lineOrd));
                             wordSearchResult.wordNo = int.Parse(SQLReader.GetString(wordOrd));
                             wordSearchResult.lastWord = (SQLReader.GetChar(lastWordOrd) == 0) ? false : true;
-                            wordSearchResult.tmpWordIndex = i;
+                            wordSearchResult.searchWordIndex = i;
                             wordSearchResult.nextLinked = false;
                             wordSearchResult.prevLinked = false;
                             pageSearchResult.wordsList.Add(wordSearchResult);
@@ -811,7 +811,7 @@ namespace ZensaVel
                 }
                 SQLReader.Close();
                 command.Dispose();
-                previousFlag = previousFlag * 2;
+                wordFlag = wordFlag * 2;
             }
             return dataTable;
         }
@@ -821,7 +821,7 @@ namespace ZensaVel
             Hashtable dataTable = subMultiWordSearchFunction(words, findOptions, searchRange);
             Hashtable pagesHashTable;
             List<string> workList;
-            List<string> pagesToBeRemovedList = new List<string>();
+            List<string> booksToBeRemovedList = new List<string>();
             // Pages and books to drop are collected first, because a Hashtable cannot be changed
             // while it is being enumerated.
             foreach (string bookName in dataTable.Keys)
@@ -843,10 +843,10 @@ namespace ZensaVel
 
                 if (pagesHashTable.Count == 0)
                 {
-                    pagesToBeRemovedList.Add(bookName);
+                    booksToBeRemovedList.Add(bookName);
                 }
             }
-            foreach (string bookName in pagesToBeRemovedList)
+            foreach (string bookName in booksToBeRemovedList)
             {
                 dataTable.Remove(bookName);
             }
@@ -860,7 +860,7 @@ namespace ZensaVel
             Hashtable dataTable = subMultiWordSearchFunction(words, findOptions, searchRange);
             Hashtable pagesHashTable;
             List<string> workList;
-            List<string> pagesToBeRemovedList = new List<string>();
+            List<string> booksToBeRemovedList = new List<string>();
 
             List<DBWordSearchResult> workListWords1;
             List<DBWordSearchResult> workListWords2;
@@ -896,10 +896,10 @@ namespace ZensaVel
                         // and, after the first position, also to one at the previous position.
                         for (int wordNo = 0; wordNo < words.Length - 1; wordNo++)
                         {
-                            int firstTmpWordIndex = wordNo;
-                            int secondTmpWordIndex = firstTmpWordIndex + 1;
-                            workListWords1 = getResultsForIndex(pageRes, firstTmpWordIndex);
-                            workListWords2 = getResultsForIndex(pageRes, secondTmpWordIndex);
+                            int firstSearchWordIndex = wordNo;
+                            int secondSearchWordIndex = firstSearchWordIndex + 1;
+                            workListWords1 = getResultsForIndex(pageRes, firstSearchWordIndex);
+                            workListWords2 = getResultsForIndex(pageRes, secondSearchWordIndex);
                             for (int i = 0; i < workListWords1.Count; i++)
                             {
                                 wordSR1 = workListWords1[i];
@@ -954,10 +954,10 @@ namespace ZensaVel
 
                 if (pagesHashTable.Count == 0)
                 {
-                    pagesToBeRemovedList.Add(bookName);
+                    booksToBeRemovedList.Add(bookName);
                 }
             }
-            foreach (string bookName in pagesToBeRemovedList)
+            foreach (string bookName in booksToBeRemovedList)
             {
                 dataTable.Remove(bookName);
             }
@@ -966,12 +966,12 @@ namespace ZensaVel
         /// <summary>
         /// Returns the hits on a page for one position in the search text.
         /// </summary>
-        private List<DBWordSearchResult> getResultsForIndex(PageSearchResult pageResults, int tmpWordIndex)
+        private List<DBWordSearchResult> getResultsForIndex(PageSearchResult pageResults, int searchWordIndex)
         {
             List<DBWordSearchResult> returnVal = new List<DBWordSearchResult>();
             foreach (DBWordSearchResult wordRes in pageResults.wordsList)
             {
-                if (wordRes.tmpWordIndex == tmpWordIndex)
+                if (wordRes.searchWordIndex == searchWordIndex)
                 {
                     returnVal.Add(wordRes);
                 }
@@ -996,7 +996,7 @@ namespace ZensaVel
         public int blockNo;
         public int lineNo;
         public int wordNo;
-        public int tmpWordIndex;
+        public int searchWordIndex;
         public bool lastWord;
         public bool nextLinked;
         public bool prevLinked;

@@ -123,7 +123,7 @@ namespace ZensaVel {
                     foreach (string pageNumber in pageResults.Keys)
                     {
                         TreeViewItem pageTreeViewItem = new TreeViewItem();
-                        pageTreeViewItem.MouseDoubleClick += new MouseButtonEventHandler(this.MouseDoubleClick);
+                        pageTreeViewItem.MouseDoubleClick += new MouseButtonEventHandler(this.PageTreeViewItem_MouseDoubleClick);
                         // The "Page " prefix is five characters long; the Substring(5) below
                         // relies on it, e.g. "Page 12" gives 12.
                         pageTreeViewItem.Header = "Page " + pageNumber;
@@ -223,7 +223,7 @@ namespace ZensaVel {
             }
         }
 
-        void MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        void PageTreeViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Reuses the Go to logic, which reads the selected item and not the arguments.
             GotoBtn_Click(null,null);
@@ -240,10 +240,10 @@ namespace ZensaVel {
 
         private void FindTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string Zero;
-            Zero = ((TextBox)sender).Text; 
-            Zero = Zero.Trim();
-            findOptions["findString"] = Zero;
+            string text;
+            text = ((TextBox)sender).Text; 
+            text = text.Trim();
+            findOptions["findString"] = text;
         }
         public void OpenDocCompleted() {
             // The handler unsubscribes first, so it runs once per navigation.
