@@ -142,15 +142,15 @@ namespace ZensaVel
 
          public override string getNextWord()
          {
-             bool dummy = false;
-             SDFWord nextWord = getNextSDFWord(ref dummy);
+             bool bNewLine = false;
+             SDFWord nextWord = getNextSDFWord(ref bNewLine);
             if (nextWord != null)
             {
                 string wordStr = nextWord.ToString();
 
                 return ZenrinixDoc.filterWord(wordStr, extractionOptions, true);
             }
-            else if (dummy == true)
+            else if (bNewLine == true)
                 return "\r\n";
             else
                 return null;
