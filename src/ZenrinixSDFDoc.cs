@@ -578,11 +578,11 @@ namespace ZensaVel
             theWord = null;
 
             SDFWord sdfWord;
-            bool bReadError = false;
+            bool bNewLine = false;
             Rect wordRect;
-            // A read error returns a null word with bReadError set. The loop skips it and goes on
+            // A line end returns a null word with bNewLine set. The loop skips it and goes on
             // rather than treating it as the end of the words.
-            while ((sdfWord = sdfWordIter.getNextSDFWord (ref bReadError)) != null || bReadError)
+            while ((sdfWord = sdfWordIter.getNextSDFWord (ref bNewLine)) != null || bNewLine)
             {
                 if (sdfWord != null)
                 {
