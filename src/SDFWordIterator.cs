@@ -301,27 +301,27 @@ namespace ZensaVel
             // sorts right-to-left.
             dir = (nExtendedStarts >= nLatinStarts) ? 0 : 1;
             sortBlocksOnLocation(locData, nBlocks, dir);
-            SDFBlock[] biklock = new SDFBlock[nBlocks];
+            SDFBlock[] orderedBlocks = new SDFBlock[nBlocks];
 
             for (i = 0; i < nBlocks; i++)
-                biklock[i] = locData[i].block;
+                orderedBlocks[i] = locData[i].block;
 
             for (i = 0; i < nBlocks; i++)
             {
-                for (j = 0; j < biklock[i].data.nLines; j++)
+                for (j = 0; j < orderedBlocks[i].data.nLines; j++)
                 {
                     // Line top and bottom are stored relative to the block and scaled by
                     // 72000/4800 (15) before adding the block's down offset; a line top of 100 in
                     // a block at down 2000 lands at 3500.
-                    lineTop = (biklock[i].data.lines[j].top * 72000) / 4800 + biklock[i].data.down;
-                    lineBottom = (biklock[i].data.lines[j].bottom * 72000) / 4800 + biklock[i].data.down;
+                    lineTop = (orderedBlocks[i].data.lines[j].top * 72000) / 4800 + orderedBlocks[i].data.down;
+                    lineBottom = (orderedBlocks[i].data.lines[j].bottom * 72000) / 4800 + orderedBlocks[i].data.down;
                     // A line is kept if either its top or its bottom edge falls inside the region,
                     // so lines straddling an edge are included.
                     if ((lineTop >= rc.Top && lineTop <= rc.Bottom) || (lineBottom >= rc.Top && lineBottom <= rc.Bottom))
-                        sortedLinesList.Add(biklock[i].data.lines[j]);
+                        sortedLinesList.Add(orderedBlocks[i].data.lines[j]);
                }
             }
-            sortedBlocks = biklock;
+            sortedBlocks = orderedBlocks;
             sortedLines = new SDFLine[sortedLinesList.Count];
             int lnCnt = 0;
             foreach (SDFLine ln in sortedLinesList)
