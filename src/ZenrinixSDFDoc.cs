@@ -169,24 +169,24 @@ namespace ZensaVel
 
                 double pgHeight = pgRect.Height;
 
-                Rect findRectPixel = new Rect ();
+                Rect wordRect = new Rect ();
 	      
                 // last word was found so find it's coords and push a rect for it onto the page's search rect list
-                findRectPixel.X = _sdfWordIterator.CurrentWord.x * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.across;
-                findRectPixel.Width = _sdfWordIterator.CurrentWord.width * 72000 / 4800;
+                wordRect.X = _sdfWordIterator.CurrentWord.x * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.across;
+                wordRect.Width = _sdfWordIterator.CurrentWord.width * 72000 / 4800;
                 // Word and line geometry is stored in 1/4800 inch, while page coordinates are in
                 // 1/72000 inch (see updatePage), so each value is scaled by 15 and offset by its
                 // block's origin. Example: a word at x = 320 inside a block with across = 10000
                 // lands at 320 * 15 + 10000 = 14800.
-                findRectPixel.Y = _sdfWordIterator.CurrentLine.top * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.down;
-                findRectPixel.Height = (_sdfWordIterator.CurrentLine.bottom - _sdfWordIterator.CurrentLine.top) * 72000 / 4800;
+                wordRect.Y = _sdfWordIterator.CurrentLine.top * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.down;
+                wordRect.Height = (_sdfWordIterator.CurrentLine.bottom - _sdfWordIterator.CurrentLine.top) * 72000 / 4800;
 
                 if (findResult.rects == null)
                     findResult.rects = new List<Rect> ();
 
 
                 /* absolute values are good */
-                findResult.rects.Add (findRectPixel);
+                findResult.rects.Add (wordRect);
 
                 return true;
             }
@@ -210,7 +210,7 @@ namespace ZensaVel
             Rect pgRect = new Rect (0, 0, tmpPage.getWidth (), tmpPage.getHeight ());
 
             double pgHeight = pgRect.Height;
-            Rect findRectPixel;
+            Rect wordRect;
 
             foreach (DBWordSearchResult res in wordsList)
             {
@@ -218,19 +218,19 @@ namespace ZensaVel
                 if (sdfWordIter.getWordAt (res.lineNo, res.wordNo) == null)
                     continue;
 
-                findRectPixel = new Rect ();
+                wordRect = new Rect ();
 	            // last word was found so find it's coords and push a rect for it onto the page's search rect list
-	            findRectPixel.X = sdfWordIter.CurrentWord.x * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.across;
-	            findRectPixel.Width = sdfWordIter.CurrentWord.width * 72000 / 4800;
-	            findRectPixel.Y = sdfWordIter.CurrentLine.top * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.down;
-	            findRectPixel.Height = (sdfWordIter.CurrentLine.bottom - sdfWordIter.CurrentLine.top) * 72000 / 4800;
+	            wordRect.X = sdfWordIter.CurrentWord.x * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.across;
+	            wordRect.Width = sdfWordIter.CurrentWord.width * 72000 / 4800;
+	            wordRect.Y = sdfWordIter.CurrentLine.top * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.down;
+	            wordRect.Height = (sdfWordIter.CurrentLine.bottom - sdfWordIter.CurrentLine.top) * 72000 / 4800;
 
 	            if (retFindResult.rects == null)
 		            retFindResult.rects = new List <Rect> ();
 
 
 	            /* absolute values are good */
-	            retFindResult.rects.Add (findRectPixel);
+	            retFindResult.rects.Add (wordRect);
             }
             sdfWordIter.Dispose ();
 
