@@ -15,7 +15,7 @@ namespace ZensaVel
         int currentLineIndex;
         public SDFWord CurrentWord { get { return word; } }
         public SDFLine CurrentLine { get { return sortedLines[currentLineIndex]; } }
-        public override int CurrentPageIndexB1 { get { return page.getPageIndex() - 51; } }
+        public override int CurrentPageIndexB1 { get { return page.getPageIndex() - SDFDocument.FIRSTPAGE + 1; } }
         public override int CurrentLineIndex { get { return currentLineIndex; } }
         public override int CurrentWordIndex { get { return word.wordIndex; } }
         public override bool IsCurWordLastWord

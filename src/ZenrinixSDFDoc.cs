@@ -99,7 +99,7 @@ namespace ZensaVel
                     if (_sdfWordIterator != null)
                         _sdfWordIterator.reset ();
    
-                    _sdfWordIterator = new SDFWordIterator(this, tmpPage.getPageIndex() - 51 /* B0 */, ReadingDirection, bNext, findOptions);
+                    _sdfWordIterator = new SDFWordIterator(this, tmpPage.getPageIndex() - SDFDocument.FIRSTPAGE + 1 /* B1 */, ReadingDirection, bNext, findOptions);
                 }
                 else if (!bNext)
                 {
