@@ -94,7 +94,7 @@ namespace ZensaVel.sdfEngine
 
             // get the file version
             version = dis.readSDFShort();
-            if (version != 200)
+            if (version != (int)SDF_VERSION.I_VERSION_2)
             {
                 throw new Exception("Incorrect SDF version.");
             }
