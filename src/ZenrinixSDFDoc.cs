@@ -46,7 +46,7 @@ namespace ZensaVel
         {
             FindResult retFindResult = lastFindResult;
             
-            SDFPage tmpPage = sdfDoc.getSDFPage((int)getNativePageIndexB0(lastFindResult.pageNoB1));
+            SDFPage tmpPage = sdfDoc.getSDFPage(getNativePageIndexB0(lastFindResult.pageNoB1));
             int cntr = tmpPage.getPageIndex();
             sbyte plus = (sbyte)(bNext ? 1 : -1);
             int diff = 0;
@@ -60,7 +60,7 @@ namespace ZensaVel
                 diff += plus;
                 // The offset is always taken from lastFindResult's page, which this loop never
                 // changes, so diff alone tracks how far the search has moved.
-                tmpPage = sdfDoc.getSDFPage ((int)getNativePageIndexB0(lastFindResult.pageNoB1) + diff);
+                tmpPage = sdfDoc.getSDFPage (getNativePageIndexB0(lastFindResult.pageNoB1) + diff);
             }            
             return retFindResult;
         }

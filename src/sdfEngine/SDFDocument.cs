@@ -224,8 +224,8 @@ namespace ZensaVel.sdfEngine
             pages[pgNo].readAllData(dis);
         }
 
-        public int getNPagesNoMasters() { return (int)nPages - SDFDocument.FIRSTPAGE; }
-        public int getNPagesWithMasters() { return (int)nPages; }
+        public int getNPagesNoMasters() { return nPages - SDFDocument.FIRSTPAGE; }
+        public int getNPagesWithMasters() { return nPages; }
 
 
         public short getVersion() { return version; }
@@ -283,7 +283,7 @@ namespace ZensaVel.sdfEngine
 
             if (page.getBlock(blockSeq).GetType().Equals(typeof(SDFGlyphsBlock)))
             {
-                space = (int)(endLineNo - startLineNo + 1);
+                space = endLineNo - startLineNo + 1;
                 result = new Rect[space];
 
                 for (int k = 0; k < space; k++)
