@@ -38,15 +38,13 @@ namespace ZensaVel.sdfEngine
 
         public Rect getRect()
         {
-            Rect r = new Rect(left, top, right - left, bottom - top);
-            return r;
+            return new Rect(left, top, right - left, bottom - top);
         }
         public Rect getScaledRect(double scale, double resolution)
         {
-            Rect r = new Rect(
+            return new Rect(
                 (int)(left * scale * resolution / 72000), (int)(top * scale * resolution / 72000),
                 (int)((right - left) * scale * resolution / 72000), (int)((bottom - top) * scale * resolution / 72000));
-            return r;
         }
 
         public int getType() { return type; }
