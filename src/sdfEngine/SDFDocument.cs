@@ -59,8 +59,7 @@ namespace ZensaVel.sdfEngine
 
         public enum SDF_VERSION { I_VERSION_2 = 200 }
 
-        // Bits of SDFFormat.style. The file format's values are not in the source; these plain
-        // bit flags were chosen.
+        // Bits of SDFFormat.style.
         [Flags]
         public enum SDF_FONT_STYLE { I_FS_ITALIC = 1, I_FS_BOLD = 2, I_FS_UNDERLINE = 4 }
 
