@@ -46,7 +46,7 @@ namespace ZensaVel
         {
             FindResult retFindResult = lastFindResult;
             
-            SDFPage tmpPage = sdfDoc.getSDFPage((int)getNativePageIndexB0(lastFindResult.pageNoB1));
+            SDFPage tmpPage = sdfDoc.getSDFPage(getNativePageIndexB0(lastFindResult.pageNoB1));
             int cntr = tmpPage.getPageIndex();
             sbyte plus = (sbyte)(bNext ? 1 : -1);
             int diff = 0;
@@ -60,7 +60,7 @@ namespace ZensaVel
                 diff += plus;
                 // The offset is always taken from lastFindResult's page, which this loop never
                 // changes, so diff alone tracks how far the search has moved.
-                tmpPage = sdfDoc.getSDFPage ((int)getNativePageIndexB0(lastFindResult.pageNoB1) + diff);
+                tmpPage = sdfDoc.getSDFPage (getNativePageIndexB0(lastFindResult.pageNoB1) + diff);
             }            
             return retFindResult;
         }
@@ -99,7 +99,7 @@ namespace ZensaVel
                     if (_sdfWordIterator != null)
                         _sdfWordIterator.reset ();
    
-                    _sdfWordIterator = new SDFWordIterator(this, tmpPage.getPageIndex() - 51 /* B0 */, ReadingDirection, bNext, findOptions);
+                    _sdfWordIterator = new SDFWordIterator(this, tmpPage.getPageIndex() - SDFDocument.FIRSTPAGE + 1 /* B1 */, ReadingDirection, bNext, findOptions);
                 }
                 else if (!bNext)
                 {
@@ -169,24 +169,24 @@ namespace ZensaVel
 
                 double pgHeight = pgRect.Height;
 
-                Rect findRectPixel = new Rect ();
+                Rect wordRect = new Rect ();
 	      
                 // last word was found so find it's coords and push a rect for it onto the page's search rect list
-                findRectPixel.X = _sdfWordIterator.CurrentWord.x * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.across;
-                findRectPixel.Width = _sdfWordIterator.CurrentWord.width * 72000 / 4800;
+                wordRect.X = _sdfWordIterator.CurrentWord.x * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.across;
+                wordRect.Width = _sdfWordIterator.CurrentWord.width * 72000 / 4800;
                 // Word and line geometry is stored in 1/4800 inch, while page coordinates are in
                 // 1/72000 inch (see updatePage), so each value is scaled by 15 and offset by its
                 // block's origin. Example: a word at x = 320 inside a block with across = 10000
                 // lands at 320 * 15 + 10000 = 14800.
-                findRectPixel.Y = _sdfWordIterator.CurrentLine.top * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.down;
-                findRectPixel.Height = (_sdfWordIterator.CurrentLine.bottom - _sdfWordIterator.CurrentLine.top) * 72000 / 4800;
+                wordRect.Y = _sdfWordIterator.CurrentLine.top * 72000 / 4800 + _sdfWordIterator.CurrentLine.parentBlock.data.down;
+                wordRect.Height = (_sdfWordIterator.CurrentLine.bottom - _sdfWordIterator.CurrentLine.top) * 72000 / 4800;
 
                 if (findResult.rects == null)
                     findResult.rects = new List<Rect> ();
 
 
                 /* absolute values are good */
-                findResult.rects.Add (findRectPixel);
+                findResult.rects.Add (wordRect);
 
                 return true;
             }
@@ -210,7 +210,7 @@ namespace ZensaVel
             Rect pgRect = new Rect (0, 0, tmpPage.getWidth (), tmpPage.getHeight ());
 
             double pgHeight = pgRect.Height;
-            Rect findRectPixel;
+            Rect wordRect;
 
             foreach (DBWordSearchResult res in wordsList)
             {
@@ -218,19 +218,19 @@ namespace ZensaVel
                 if (sdfWordIter.getWordAt (res.lineNo, res.wordNo) == null)
                     continue;
 
-                findRectPixel = new Rect ();
+                wordRect = new Rect ();
 	            // last word was found so find it's coords and push a rect for it onto the page's search rect list
-	            findRectPixel.X = sdfWordIter.CurrentWord.x * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.across;
-	            findRectPixel.Width = sdfWordIter.CurrentWord.width * 72000 / 4800;
-	            findRectPixel.Y = sdfWordIter.CurrentLine.top * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.down;
-	            findRectPixel.Height = (sdfWordIter.CurrentLine.bottom - sdfWordIter.CurrentLine.top) * 72000 / 4800;
+	            wordRect.X = sdfWordIter.CurrentWord.x * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.across;
+	            wordRect.Width = sdfWordIter.CurrentWord.width * 72000 / 4800;
+	            wordRect.Y = sdfWordIter.CurrentLine.top * 72000 / 4800 + sdfWordIter.CurrentLine.parentBlock.data.down;
+	            wordRect.Height = (sdfWordIter.CurrentLine.bottom - sdfWordIter.CurrentLine.top) * 72000 / 4800;
 
 	            if (retFindResult.rects == null)
 		            retFindResult.rects = new List <Rect> ();
 
 
 	            /* absolute values are good */
-	            retFindResult.rects.Add (findRectPixel);
+	            retFindResult.rects.Add (wordRect);
             }
             sdfWordIter.Dispose ();
 
@@ -578,11 +578,11 @@ namespace ZensaVel
             theWord = null;
 
             SDFWord sdfWord;
-            bool bReadError = false;
+            bool bNewLine = false;
             Rect wordRect;
-            // A read error returns a null word with bReadError set. The loop skips it and goes on
+            // A line end returns a null word with bNewLine set. The loop skips it and goes on
             // rather than treating it as the end of the words.
-            while ((sdfWord = sdfWordIter.getNextSDFWord (ref bReadError)) != null || bReadError)
+            while ((sdfWord = sdfWordIter.getNextSDFWord (ref bNewLine)) != null || bNewLine)
             {
                 if (sdfWord != null)
                 {

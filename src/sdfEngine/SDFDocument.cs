@@ -59,8 +59,7 @@ namespace ZensaVel.sdfEngine
 
         public enum SDF_VERSION { I_VERSION_2 = 200 }
 
-        // Bits of SDFFormat.style. The file format's values are not in the source; these plain
-        // bit flags were chosen.
+        // Bits of SDFFormat.style.
         [Flags]
         public enum SDF_FONT_STYLE { I_FS_ITALIC = 1, I_FS_BOLD = 2, I_FS_UNDERLINE = 4 }
 
@@ -94,7 +93,7 @@ namespace ZensaVel.sdfEngine
 
             // get the file version
             version = dis.readSDFShort();
-            if (version != 200)
+            if (version != (int)SDF_VERSION.I_VERSION_2)
             {
                 throw new Exception("Incorrect SDF version.");
             }
@@ -224,8 +223,8 @@ namespace ZensaVel.sdfEngine
             pages[pgNo].readAllData(dis);
         }
 
-        public int getNPagesNoMasters() { return (int)nPages - SDFDocument.FIRSTPAGE; }
-        public int getNPagesWithMasters() { return (int)nPages; }
+        public int getNPagesNoMasters() { return nPages - SDFDocument.FIRSTPAGE; }
+        public int getNPagesWithMasters() { return nPages; }
 
 
         public short getVersion() { return version; }
@@ -283,7 +282,7 @@ namespace ZensaVel.sdfEngine
 
             if (page.getBlock(blockSeq).GetType().Equals(typeof(SDFGlyphsBlock)))
             {
-                space = (int)(endLineNo - startLineNo + 1);
+                space = endLineNo - startLineNo + 1;
                 result = new Rect[space];
 
                 for (int k = 0; k < space; k++)
