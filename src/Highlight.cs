@@ -263,7 +263,7 @@ namespace ZensaVel
             }
 
             // Version 64 records stop after the link, and the link text serves as the comment.
-            if (annotVersion == 64)
+            if (annotVersion == AnnotationsManager.ANNOT_VERSION1)
             {
                 Comment = _link;
                 theHighlightedText = null;
