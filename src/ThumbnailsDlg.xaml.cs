@@ -94,7 +94,7 @@ namespace ZensaVel
 				thumb = od.getPageImage(pgNumB1, 80, -1, false);
 			}
 
-			return thumb as System.Windows.Media.Imaging.BitmapSource;
+			return thumb;
 		}
 
 		private void prepareThumbnails_DoWork(object sender, DoWorkEventArgs e)

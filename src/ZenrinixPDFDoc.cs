@@ -333,7 +333,7 @@ namespace ZensaVel
                         currentImageSource = BitmapSource.Create(
                             WidthInPix, HeightInPix, DPI, DPI,
                             System.Windows.Media.PixelFormats.Bgra32, System.Windows.Media.Imaging.BitmapPalettes.WebPaletteTransparent,
-                            pixelsPointer, (int)bufferSize, (int)stride);
+                            pixelsPointer, (int)bufferSize, stride);
 
                         HeapFree(hProcessHeap, 0x00000000, pixels);
                     }
