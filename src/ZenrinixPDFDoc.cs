@@ -844,8 +844,7 @@ namespace ZensaVel
 
         public Bookmark getFirstBookmark()
         {
-            Bookmark retVal=  dataPdfDoc.GetFirstBookmark();
-            return retVal;
+            return dataPdfDoc.GetFirstBookmark();
         }
 
         public override void checkLinks(int pgNo, List<System.Windows.Rect> rects, List<string> linkTo, List<LinkTypes> linkTypes ) 

@@ -43,8 +43,7 @@ namespace ZensaVel
         {
             // Clearing first makes repeated calls replace the tree rather than append to it.
             clearContents();
-            Bookmark myBkmrk = bookmark;
-            TreeViewItem child=addChild(ContentsTree.Items,myBkmrk);
+            addChild(ContentsTree.Items,bookmark);
        }
 
         /// <summary>
