@@ -586,7 +586,7 @@ namespace ZensaVel
             Page tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1);
             int pgIdx = tmpPage.GetIndex();
 
-            int curPageNoB1;
+            int pageOffset;
             int incPageByOne;
             if (bNext)
             {
@@ -597,7 +597,7 @@ namespace ZensaVel
                 incPageByOne = -1;
             }
 
-            curPageNoB1 = 0;
+            pageOffset = 0;
 
             while (tmpPage != null)
             {
@@ -610,10 +610,9 @@ namespace ZensaVel
                     break;
                 }
 
-                curPageNoB1 += incPageByOne;
-                // The offset is added to the starting page number, so curPageNoB1 is a page
-                // offset, not a page number.
-                tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1 + curPageNoB1);
+                pageOffset += incPageByOne;
+                // The offset is added to the starting page number.
+                tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1 + pageOffset);
             }
 
             return retVal;
