@@ -92,7 +92,7 @@ namespace ZensaVel
             SaveFileDialog dlg = new SaveFileDialog();
             // The export runs from the FileOk handler, so it happens only after the user confirms
             // a file name.
-            dlg.FileOk += new System.ComponentModel.CancelEventHandler(OnOpen);
+            dlg.FileOk += new System.ComponentModel.CancelEventHandler(OnSave);
             dlg.CheckFileExists = false;
             dlg.AddExtension = true;
             dlg.CheckPathExists = true;
@@ -116,7 +116,7 @@ namespace ZensaVel
         /// Runs once the save dialog accepts a name. The page count passed on is toPg - fromPg + 1,
         /// so pages 3 to 7 give 5.
         /// </summary>
-        private void OnOpen(object sender, System.ComponentModel.CancelEventArgs e)
+        private void OnSave(object sender, System.ComponentModel.CancelEventArgs e)
         {
             SaveFileDialog dlg = (SaveFileDialog)sender;
 
