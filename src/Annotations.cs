@@ -450,7 +450,7 @@ namespace ZensaVel
 
         public void getAnnotFileInfo(String fileName, ref int startPage, ref int nPages)
         {            
-            ResourceDictionary resKist = ZensaVel.App.mainTextResourceDictionary;            
+            ResourceDictionary dict = ZensaVel.App.mainTextResourceDictionary;            
             FileStream file;
             try
             {
@@ -466,29 +466,29 @@ namespace ZensaVel
 
             if (!br.ReadString().Equals(SIGNATURE))
             {
-                throw new Exception(resKist["InvSign"] as String);
+                throw new Exception(dict["InvSign"] as String);
             }
             short version = br.ReadInt16();
             // Older versions are accepted; only a version newer than this program understands is
             // refused.
             if (version > CURRENT_ANNOT_VERSION)
             {
-                throw new Exception(resKist["InvFile"] as String);
+                throw new Exception(dict["InvFile"] as String);
             }
             if (!br.ReadString().Equals(zenrinixDoc.DocumentName))
             {
-                throw new Exception(resKist["BookNoMatch"] as String);
+                throw new Exception(dict["BookNoMatch"] as String);
             }
             if (br.ReadInt32() != zenrinixDoc.ID)
             {
-                throw new Exception(resKist["InvBookID"] as String);
+                throw new Exception(dict["InvBookID"] as String);
             }
             startPage = br.ReadInt32();
             nPages = br.ReadInt32();
             // Only the page count is checked against the book; startPage is returned as stored.
             if (nPages > zenrinixDoc.NPages)
             {
-                throw new Exception(resKist["TooPages"] as String);
+                throw new Exception(dict["TooPages"] as String);
             }
             br.Close();
             file.Close();
@@ -501,7 +501,7 @@ namespace ZensaVel
         public void open(String fileName, int startPage, int nPages, bool bReadHighlights, bool bReadNotes, bool bReadPenAnnots, bool bReadOthers)
         {
             FileStream file;
-            ResourceDictionary resKist = ZensaVel.App.mainTextResourceDictionary;
+            ResourceDictionary dict = ZensaVel.App.mainTextResourceDictionary;
             try
             {
                 file = new FileStream(fileName, FileMode.Open);
@@ -517,20 +517,20 @@ namespace ZensaVel
 
             if (!br.ReadString().Equals(SIGNATURE))
             {
-                throw new Exception(resKist["InvSign"] as String);
+                throw new Exception(dict["InvSign"] as String);
             }
             annotFileVersion = br.ReadInt16();
             if (annotFileVersion > CURRENT_ANNOT_VERSION)//in case there's a new format that the current format can't read
             {
-                throw new Exception(resKist["InvFile"] as String);
+                throw new Exception(dict["InvFile"] as String);
             }
             if (!br.ReadString().Equals(zenrinixDoc.DocumentName))
             {
-                throw new Exception(resKist["BookNoMatch"] as String);
+                throw new Exception(dict["BookNoMatch"] as String);
             }
             if (br.ReadInt32() != zenrinixDoc.ID)//Actually testing with the version number only should be enough here
             {
-                throw new Exception(resKist["InvBookID"] as String);
+                throw new Exception(dict["InvBookID"] as String);
             }
             int startPageInFile = br.ReadInt32();
             int nPagesInFile = br.ReadInt32();
