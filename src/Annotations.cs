@@ -617,15 +617,15 @@ namespace ZensaVel
                 {
                     // A PenAnnotation is read for every page in the stored range even when pen
                     // data is not wanted, since its length is not known without parsing it.
-                    PenAnnotation nt = new PenAnnotation(zenrinixDoc, i);
-                    nt.read(br, annotFileVersion);
+                    PenAnnotation penAnnot = new PenAnnotation(zenrinixDoc, i);
+                    penAnnot.read(br, annotFileVersion);
                     if (bReadPenAnnots)
                     {
                         if (i >= startPage && i < startPage + nPages)
                         {
                             // Strokes from the file are added to those already on the page rather
                             // than replacing them.
-                            this.penAnnotsB1[i].TheStrokes.Add(nt.TheStrokes);
+                            this.penAnnotsB1[i].TheStrokes.Add(penAnnot.TheStrokes);
                         }
                     }
                 }
