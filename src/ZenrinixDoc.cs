@@ -448,19 +448,19 @@ namespace ZensaVel
                         // rendered 800 px wide. For example, a 612-unit-wide page gives a ratio of
                         // about 1.307, so a highlight at X = 100 is cut from pixel 130.7.
                         double scaleRatio = 800.0 / w;
-                        foreach (Highlight h1 in theList)
+                        foreach (Highlight highlight in theList)
                         {
-                            WriteableBitmap bmSrc = PageViewer.copyIntoBitmap(page, h1.X * scaleRatio, h1.Y * scaleRatio, h1.W * scaleRatio, h1.H * scaleRatio);
+                            WriteableBitmap bmSrc = PageViewer.copyIntoBitmap(page, highlight.X * scaleRatio, highlight.Y * scaleRatio, highlight.W * scaleRatio, highlight.H * scaleRatio);
                             if (bmSrc != null)
                             {
                                 // Each image is named by its AnnotID, so two highlights with the
                                 // same ID write to the same file and the later one wins.
-                                using FileStream file1 = new FileStream(DirPath + Path.DirectorySeparatorChar + h1.AnnotID + ".png", FileMode.Create);
+                                using FileStream file1 = new FileStream(DirPath + Path.DirectorySeparatorChar + highlight.AnnotID + ".png", FileMode.Create);
                                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                                 encoder.Interlace = PngInterlaceOption.On;
                                 encoder.Frames.Add(BitmapFrame.Create(bmSrc));
                                 encoder.Save(file1);
-                                hw.WriteLine("\n<img style=\"padding:2px\" src=\"" + h1.AnnotID + ".png\">\n<br style=\"clear:all\">\n");
+                                hw.WriteLine("\n<img style=\"padding:2px\" src=\"" + highlight.AnnotID + ".png\">\n<br style=\"clear:all\">\n");
                                 file1.Close();
                             }
                         }
