@@ -227,7 +227,7 @@ namespace ZensaVel
 
         public abstract FindResult fillFindResults(int pgNo, List<DBWordSearchResult> wordsList);
 
-        public abstract FindResult find(Dictionary<string, string> fo, ref FindResult lastFindResult, bool bNext);
+        public abstract FindResult find(Dictionary<string, string> findOptions, ref FindResult lastFindResult, bool bNext);
         
        
         public static ZenrinixDoc getTheRightZenrinixDoc(string name)
