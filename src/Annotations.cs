@@ -82,7 +82,7 @@ namespace ZensaVel
         /// <summary>
         /// Gets or sets The creator's name
         /// </summary>
-        public string CreateorName
+        public string CreatorName
         {
             get { return _creatorName; }
             set { _creatorName = value; }
@@ -168,7 +168,7 @@ namespace ZensaVel
         {
             bw.Write(BookID);
             bw.Write(AnnotID);
-            bw.Write(CreateorName);            
+            bw.Write(CreatorName);            
             bw.Write(CreationTime.Ticks); 
             bw.Write(PageNoB1);            
             bw.Write(X);

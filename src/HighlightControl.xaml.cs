@@ -29,7 +29,7 @@ namespace ZensaVel
         private void theRect_MouseEnter(object sender, MouseEventArgs e)
         {
             if (highlight != null)
-            this.ToolTip = highlight.CreateorName + "\r\n" + highlight.CreationTime + "\r\n" + highlight.Link + "\r\n" + highlight.Comment;
+            this.ToolTip = highlight.CreatorName + "\r\n" + highlight.CreationTime + "\r\n" + highlight.Link + "\r\n" + highlight.Comment;
         }
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace ZensaVel
                 //Enter the note text into TheNote multi-line text box
                 this.Name = _theNote.AnnotID;
                 this.theTextBox.Text = _theNote.TheText;
-                this.Author.Content = _theNote.CreateorName;
+                this.Author.Content = _theNote.CreatorName;
                 this.Time.Content = _theNote.CreationTime;
 
                 // Set last: the bMaximized setter reads TheNote, which must already be assigned.
