@@ -333,7 +333,7 @@ namespace ZensaVel
                         currentImageSource = BitmapSource.Create(
                             WidthInPix, HeightInPix, DPI, DPI,
                             System.Windows.Media.PixelFormats.Bgra32, System.Windows.Media.Imaging.BitmapPalettes.WebPaletteTransparent,
-                            pixelsPointer, (int)bufferSize, (int)stride);
+                            pixelsPointer, (int)bufferSize, stride);
 
                         HeapFree(hProcessHeap, 0x00000000, pixels);
                     }
@@ -586,7 +586,7 @@ namespace ZensaVel
             Page tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1);
             int pgIdx = tmpPage.GetIndex();
 
-            int curPageNoB1;
+            int pageOffset;
             int incPageByOne;
             if (bNext)
             {
@@ -597,7 +597,7 @@ namespace ZensaVel
                 incPageByOne = -1;
             }
 
-            curPageNoB1 = 0;
+            pageOffset = 0;
 
             while (tmpPage != null)
             {
@@ -610,10 +610,9 @@ namespace ZensaVel
                     break;
                 }
 
-                curPageNoB1 += incPageByOne;
-                // The offset is added to the starting page number, so curPageNoB1 is a page
-                // offset, not a page number.
-                tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1 + curPageNoB1);
+                pageOffset += incPageByOne;
+                // The offset is added to the starting page number.
+                tmpPage = this.dataPdfDoc.GetPage(lastFindResult.pageNoB1 + pageOffset);
             }
 
             return retVal;
@@ -844,8 +843,7 @@ namespace ZensaVel
 
         public Bookmark getFirstBookmark()
         {
-            Bookmark retVal=  dataPdfDoc.GetFirstBookmark();
-            return retVal;
+            return dataPdfDoc.GetFirstBookmark();
         }
 
         public override void checkLinks(int pgNo, List<System.Windows.Rect> rects, List<string> linkTo, List<LinkTypes> linkTypes ) 
