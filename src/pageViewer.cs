@@ -380,6 +380,26 @@ namespace ZensaVel
             }
         }
 
+        /// <summary>
+        /// Draws the page for a render worker. The document is replaced and disposed under this
+        /// lock after the workers are cancelled, so a cancelled worker draws no more from it: it
+        /// is answered false, with e.Cancel set.
+        /// </summary>
+        private bool drawPageForWorker(BackgroundWorker worker, DoWorkEventArgs e, int pageNo, int width, int height, bool bFastDraw, out BitmapSource bmpSrc)
+        {
+            lock (_zenrinixDocLock)
+            {
+                if (worker.CancellationPending || this.zenrinixDoc == null)
+                {
+                    e.Cancel = true;
+                    bmpSrc = null;
+                    return false;
+                }
+                bmpSrc = zenrinixDoc.getPageImage(pageNo, width, height, bFastDraw);
+                return true;
+            }
+        }
+
         void fastPageDrawBW_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
@@ -387,17 +407,8 @@ namespace ZensaVel
 
             int pageNo = this.CurrentPageB1;
             BitmapSource bmpSrc;
-            // The document is replaced and disposed under this lock after the workers are
-            // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDocLock)
-            {
-                if (worker.CancellationPending || this.zenrinixDoc == null)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true);
-            }
+            if (!drawPageForWorker(worker, e, pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true, out bmpSrc))
+                return;
             if (bmpSrc == null)
             {
                 e.Cancel = true;
@@ -434,17 +445,8 @@ namespace ZensaVel
 
             int pageNo = this.CurrentPageB1;
             BitmapSource bmpSrc;
-            // The document is replaced and disposed under this lock after the workers are
-            // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDocLock)
-            {
-                if (worker.CancellationPending || this.zenrinixDoc == null)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix, this.HeightInPix, false);
-            }
+            if (!drawPageForWorker(worker, e, pageNo, this.WidthInPix, this.HeightInPix, false, out bmpSrc))
+                return;
 
             e.Result = bmpSrc;
             lastRenderedPage = pageNo;
@@ -499,17 +501,8 @@ namespace ZensaVel
             int t1 = System.Environment.TickCount;
             int pageNo = this.CurrentPageB1;
             BitmapSource bmpSrc;
-            // The document is replaced and disposed under this lock after the workers are
-            // cancelled, so a cancelled worker draws no more from it.
-            lock (_zenrinixDocLock)
-            {
-                if (worker.CancellationPending || this.zenrinixDoc == null)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-                bmpSrc = zenrinixDoc.getPageImage(pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true);
-            }
+            if (!drawPageForWorker(worker, e, pageNo, this.WidthInPix / 2, this.HeightInPix / 2, true, out bmpSrc))
+                return;
             if (bmpSrc == null)
             {
                 e.Cancel = true;
