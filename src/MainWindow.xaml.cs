@@ -231,7 +231,7 @@ namespace ZensaVel
             libraryUI.Visibility = Visibility.Visible;
         }
 
-        private bool IsDocOpen
+        public bool IsDocOpen
         {
             get { return ActivePageViewer != null && ActivePageViewer.zenrinixDoc != null; }
         }

@@ -22,10 +22,8 @@ namespace ZensaVel
         /// </summary>
         private PageViewer openBookViewer()
         {
-            PageViewer pv = ((MainWindow)Application.Current.MainWindow).ActivePageViewer;
-            if (pv == null || pv.zenrinixDoc == null)
-                return null;
-            return pv;
+            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+            return mainWindow.IsDocOpen ? mainWindow.ActivePageViewer : null;
         }
 
         private void ExportAnnotationsBtn_Click(object sender, RoutedEventArgs e)
