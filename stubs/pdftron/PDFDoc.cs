@@ -231,16 +231,13 @@ namespace pdftron.PDF
 
         /// <summary>
         /// Draws a page with pdfium at the given scale (pixels per PDF unit). Returns top-down BGRA
-        /// rows, width * 4 bytes each; pixels the page leaves transparent are returned transparent.
+        /// rows, width * 4 bytes each, laid over opaque white.
         /// </summary>
         internal byte[] Render(int pageNoB1, double scale, RenderFlags flags, out int width, out int height)
         {
             lock (renderSync)
             {
-                if (pigDoc == null)
-                {
-                    throw new ObjectDisposedException("PDFDoc", "The document is closed.");
-                }
+                open();
                 // pdfium takes the scale when the file is opened, so the file is opened again
                 // when the scale changes.
                 if (renderReader == null || renderScale != scale)
@@ -257,7 +254,27 @@ namespace pdftron.PDF
                 {
                     width = pageReader.GetPageWidth();
                     height = pageReader.GetPageHeight();
-                    return pageReader.GetImage(flags);
+                    byte[] pixels = pageReader.GetImage(flags);
+                    OnWhite(pixels);
+                    return pixels;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lays BGRA pixels over opaque white.
+        /// </summary>
+        private static void OnWhite(byte[] pixels)
+        {
+            for (int i = 0; i + 3 < pixels.Length; i += 4)
+            {
+                int alpha = pixels[i + 3];
+                if (alpha != 255)
+                {
+                    pixels[i] = (byte)((pixels[i] * alpha + 255 * (255 - alpha)) / 255);
+                    pixels[i + 1] = (byte)((pixels[i + 1] * alpha + 255 * (255 - alpha)) / 255);
+                    pixels[i + 2] = (byte)((pixels[i + 2] * alpha + 255 * (255 - alpha)) / 255);
+                    pixels[i + 3] = 255;
                 }
             }
         }

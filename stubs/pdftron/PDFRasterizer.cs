@@ -81,39 +81,17 @@ namespace pdftron.PDF
 
             int pageWidth, pageHeight;
             byte[] pixels = page.Doc.Render(page.GetIndex(), mtx.a, Flags(false), out pageWidth, out pageHeight);
-            OnWhite(pixels);
 
             byte[] row = new byte[rowBytes];
             for (int y = 0; y < height; y++)
             {
-                for (int i = 0; i < row.Length; i++)
-                {
-                    row[i] = 255;
-                }
+                Array.Fill(row, (byte)255);
                 if (y < pageHeight)
                 {
                     Array.Copy(pixels, y * pageWidth * 4, row, 0, Math.Min(width, pageWidth) * 4);
                 }
                 int bufferRow = stride < 0 ? y : height - 1 - y;
                 Marshal.Copy(row, 0, IntPtr.Add(buffer, bufferRow * rowBytes), rowBytes);
-            }
-        }
-
-        /// <summary>
-        /// Lays BGRA pixels over opaque white.
-        /// </summary>
-        internal static void OnWhite(byte[] pixels)
-        {
-            for (int i = 0; i + 3 < pixels.Length; i += 4)
-            {
-                int alpha = pixels[i + 3];
-                if (alpha != 255)
-                {
-                    pixels[i] = (byte)((pixels[i] * alpha + 255 * (255 - alpha)) / 255);
-                    pixels[i + 1] = (byte)((pixels[i + 1] * alpha + 255 * (255 - alpha)) / 255);
-                    pixels[i + 2] = (byte)((pixels[i + 2] * alpha + 255 * (255 - alpha)) / 255);
-                    pixels[i + 3] = 255;
-                }
             }
         }
     }

@@ -116,7 +116,6 @@ namespace pdftron.PDF
 
                 int pixelW, pixelH;
                 byte[] pixels = doc.Render(page.GetIndex(), fit * PrintDpi / 72.0, rasterizer.Flags(true), out pixelW, out pixelH);
-                PDFRasterizer.OnWhite(pixels);
                 BitmapSource bitmap = BitmapSource.Create(pixelW, pixelH, PrintDpi, PrintDpi, PixelFormats.Bgra32, null, pixels, pixelW * 4);
 
                 DrawingVisual visual = new DrawingVisual();
