@@ -10,6 +10,7 @@ using UglyToad.PdfPig;
 using UglyToad.PdfPig.Actions;
 using UglyToad.PdfPig.Annotations;
 using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Geometry;
 using UglyToad.PdfPig.Outline;
 using UglyToad.PdfPig.Tokens;
 using pdftron.SDF;
@@ -130,21 +131,29 @@ namespace pdftron.PDF
         // Callers hold sync.
         private PigPage pigPage(int pageNoB1)
         {
-            for (int i = 0; i < pages.Count; i++)
+            return cached(pages, pageNoB1, PagesKept, n => open().GetPage(n));
+        }
+
+        /// <summary>
+        /// The value kept for the page, or a new one made and kept, dropping the oldest past kept.
+        /// </summary>
+        private static T cached<T>(List<KeyValuePair<int, T>> cache, int pageNoB1, int kept, Func<int, T> make)
+        {
+            for (int i = 0; i < cache.Count; i++)
             {
-                if (pages[i].Key == pageNoB1)
+                if (cache[i].Key == pageNoB1)
                 {
-                    return pages[i].Value;
+                    return cache[i].Value;
                 }
             }
 
-            PigPage page = open().GetPage(pageNoB1);
-            pages.Add(new KeyValuePair<int, PigPage>(pageNoB1, page));
-            if (pages.Count > PagesKept)
+            T value = make(pageNoB1);
+            cache.Add(new KeyValuePair<int, T>(pageNoB1, value));
+            if (cache.Count > kept)
             {
-                pages.RemoveAt(0);
+                cache.RemoveAt(0);
             }
-            return page;
+            return value;
         }
 
         internal Rect GetCropBox(int pageNoB1)
@@ -184,21 +193,7 @@ namespace pdftron.PDF
         {
             lock (sync)
             {
-                for (int i = 0; i < textPages.Count; i++)
-                {
-                    if (textPages[i].Key == pageNoB1)
-                    {
-                        return textPages[i].Value;
-                    }
-                }
-
-                List<List<TextWord>> lines = PageText.GetLines(pigPage(pageNoB1));
-                textPages.Add(new KeyValuePair<int, List<List<TextWord>>>(pageNoB1, lines));
-                if (textPages.Count > TextPagesKept)
-                {
-                    textPages.RemoveAt(0);
-                }
-                return lines;
+                return cached(textPages, pageNoB1, TextPagesKept, n => PageText.GetLines(pigPage(n)));
             }
         }
 
@@ -416,11 +411,8 @@ namespace pdftron.PDF
         /// </summary>
         internal static Rect FromPig(PdfRectangle r)
         {
-            double left = Math.Min(Math.Min(r.TopLeft.X, r.TopRight.X), Math.Min(r.BottomLeft.X, r.BottomRight.X));
-            double right = Math.Max(Math.Max(r.TopLeft.X, r.TopRight.X), Math.Max(r.BottomLeft.X, r.BottomRight.X));
-            double bottom = Math.Min(Math.Min(r.TopLeft.Y, r.TopRight.Y), Math.Min(r.BottomLeft.Y, r.BottomRight.Y));
-            double top = Math.Max(Math.Max(r.TopLeft.Y, r.TopRight.Y), Math.Max(r.BottomLeft.Y, r.BottomRight.Y));
-            return new Rect(left, bottom, right, top);
+            PdfRectangle box = r.Normalise();
+            return new Rect(box.Left, box.Bottom, box.Right, box.Top);
         }
     }
 
