@@ -4,20 +4,16 @@
 namespace pdftron.Common
 {
     /// <summary>
-    /// A 2D transform [a b c d h v]. The rasterizer uses a as the scale from PDF units to pixels.
+    /// A 2D transform [a b c d h v]. The rasterizer uses only a, the scale from PDF units to pixels,
+    /// so only a is kept.
     /// </summary>
     public class Matrix2D
     {
-        internal double a, b, c, d, h, v;
+        internal double a;
 
         public Matrix2D(double a, double b, double c, double d, double h, double v)
         {
             this.a = a;
-            this.b = b;
-            this.c = c;
-            this.d = d;
-            this.h = h;
-            this.v = v;
         }
     }
 }
